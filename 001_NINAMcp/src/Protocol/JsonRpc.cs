@@ -9,6 +9,9 @@ public static class JsonRpc
 {
     public const string Version = "2.0";
 
+    public const int ParseError = JsonRpcErrorCodes.ParseError;
+    public const int InvalidRequest = JsonRpcErrorCodes.InvalidRequest;
+
     /// <summary>
     /// The id is echoed unchanged, so a number stays a number and a string stays a string.
     /// </summary>

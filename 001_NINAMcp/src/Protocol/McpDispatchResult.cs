@@ -9,5 +9,5 @@ public sealed record McpDispatchResult(JsonObject? Response, string? Initialized
     /// <summary>
     /// This is one shared instance for messages that produce no response and initialize no version.
     /// </summary>
-    public static McpDispatchResult None { get; } = new(null);
+    public static McpDispatchResult None { get; } = new((JsonObject?)null);
 }

@@ -1,6 +1,6 @@
 namespace NINA.Mcp.Tools;
 
-internal sealed record JobRequest(string Kind, string Description, string Resource)
+internal sealed record JobRequest(string Kind, string Description, string? Resource = null)
 {
     /// <summary>
     /// Empty unless set at initialization, and compared by reference in record equality.

@@ -36,7 +36,7 @@ internal abstract class ObservatoryTool : McpTool
     }
 
     /// <inheritdoc />
-    public sealed override JsonObject InputSchema => this.inputSchema.Value;
+    public sealed override JsonObject InputSchema => (JsonObject)this.inputSchema.Value.DeepClone();
 
     /// <summary>The declared arguments.</summary>
     public ToolSchema Schema => this.schema.Value;

@@ -29,9 +29,9 @@ internal sealed class ToolSchema
 
     public ArgumentSpec? Find(string name) => this.arguments.FirstOrDefault(argument => argument.Name == name);
 
-    /// <summary>A number argument.</summary>
+    /// <summary>A number argument. <paramref name="finiteOnly"/> is always met: ToolArguments refuses NaN and infinities.</summary>
     public ToolSchema Number(string name, string description, double? minimum = null, double? maximum = null,
-        bool required = false, double? defaultValue = null, bool exclusiveMaximum = false)
+        bool required = false, double? defaultValue = null, bool exclusiveMaximum = false, bool finiteOnly = true)
         => this.Add(new ArgumentSpec(name, ArgumentType.Number, description, required)
         {
             Minimum = minimum, Maximum = maximum, ExclusiveMaximum = exclusiveMaximum,

@@ -165,10 +165,10 @@ internal sealed class PlanTargetsTool : ObservatoryTool
     {
         var target = new ToolSchema()
             .String("name", "Target name for the result, e.g. \"M 31\".", required: true, maxLength: 100)
-            .RightAscension("ra", "J2000 right ascension in HOURS (0 <= ra < 24): a number like 5.5883 or a sexagesimal string like \"05h35m17.3s\", \"5:35:17.3\" or \"5 35 17.3\". Degrees are not accepted: divide degrees by 15.")
-            .Declination("dec", "J2000 declination in DEGREES (-90..90): a number like -5.391 or a sexagesimal string like \"-05°23'28\\\"\", \"-5:23:28\", \"-5d23m28s\" or \"-5 23 28\". The sign applies to the whole value (\"-00:30:00\" is -0.5°).");
+            .RightAscension("ra", "J2000 right ascension in HOURS (0 <= ra < 24): a number like 5.5883 or a sexagesimal string like \"05h35m17.3s\", \"5:35:17.3\" or \"5 35 17.3\". Degrees are not accepted: divide degrees by 15.", required: true)
+            .Declination("dec", "J2000 declination in DEGREES (-90..90): a number like -5.391 or a sexagesimal string like \"-05°23'28\\\"\", \"-5:23:28\", \"-5d23m28s\" or \"-5 23 28\". The sign applies to the whole value (\"-00:30:00\" is -0.5°).", required: true);
         // MaxTargets caps the schema's maxItems, so requests are limited to 1 to 10 targets.
-        arguments.ObjectArray("targets", $"Targets to plan (1-{MaxTargets}), each with name, ra (J2000 hours) and dec (J2000 degrees).", target, minItems: 1, maxItems: MaxTargets);
+        arguments.ObjectArray("targets", $"Targets to plan (1-{MaxTargets}), each with name, ra (J2000 hours) and dec (J2000 degrees).", target, minItems: 1, maxItems: MaxTargets, required: true);
         arguments.String("date", "Date (yyyy-MM-dd) of the evening the night starts, at the site. Omit for the current night (the one that contains now; before the site's noon that is the night that began the previous evening).", maxLength: 10, pattern: "^[0-9]{4}-[0-9]{2}-[0-9]{2}$");
         arguments.Number("min_altitude", "Altitude limit in degrees (0-89). Default 30.", minimum: 0, maximum: 89, defaultValue: 30.0);
         arguments.Enum("darkness", "Which twilight counts as dark: astronomical (sun below -18°, default) or nautical (below -12°).", ["astronomical", "nautical"]);
@@ -338,8 +338,8 @@ internal sealed class CenterTargetTool : ObservatoryTool
 
     protected override void DefineArguments(ToolSchema arguments)
     {
-        arguments.RightAscension("ra", "J2000 right ascension in HOURS (0 <= ra < 24): a number like 5.5883 or a sexagesimal string like \"05h35m17.3s\", \"5:35:17.3\" or \"5 35 17.3\". Degrees are not accepted: divide degrees by 15.");
-        arguments.Declination("dec", "J2000 declination in DEGREES (-90..90): a number like -5.391 or a sexagesimal string like \"-05°23'28\\\"\", \"-5:23:28\", \"-5d23m28s\" or \"-5 23 28\". The sign applies to the whole value (\"-00:30:00\" is -0.5°).");
+        arguments.RightAscension("ra", "J2000 right ascension in HOURS (0 <= ra < 24): a number like 5.5883 or a sexagesimal string like \"05h35m17.3s\", \"5:35:17.3\" or \"5 35 17.3\". Degrees are not accepted: divide degrees by 15.", required: true);
+        arguments.Declination("dec", "J2000 declination in DEGREES (-90..90): a number like -5.391 or a sexagesimal string like \"-05°23'28\\\"\", \"-5:23:28\", \"-5d23m28s\" or \"-5 23 28\". The sign applies to the whole value (\"-00:30:00\" is -0.5°).", required: true);
     }
 
     protected override Task<ToolCallResult> ExecuteAsync(ToolArguments arguments, ToolContext context, CancellationToken cancellationToken)
