@@ -289,7 +289,7 @@ namespace NINA.Mcp.Adapter {
 
         // The identity a switch is written with: a composite pack's own device id and channel, otherwise the
         // device's id and the switch's id; null when the relevant device id is empty.
-        internal static ValueTuple<string, short>? SwitchIdentity(ISwitch candidate, SwitchInfo info) {
+        internal static (string DeviceId, short ChannelId)? SwitchIdentity(ISwitch candidate, SwitchInfo info) {
             // A composite pack's own identity takes precedence. If its device id is empty, the
             // result is null even when the device itself has an id.
             if (candidate is ICompositeSwitchIdentity identity) {

@@ -58,7 +58,7 @@ public sealed partial class NinaObservatory
         DeviceKind.FilterWheel => filterWheelMediator.GetInfo(),
         DeviceKind.Guider => guiderMediator.GetInfo(),
         DeviceKind.Rotator => rotatorMediator.GetInfo(),
-        DeviceKind.FlatPanel => flatDeviceMediator.GetInfo(),
+        DeviceKind.FlatDevice => flatDeviceMediator.GetInfo(),
         DeviceKind.Dome => domeMediator.GetInfo(),
         DeviceKind.Switch => switchMediator.GetInfo(),
         DeviceKind.Weather => weatherDataMediator.GetInfo(),
@@ -89,7 +89,7 @@ public sealed partial class NinaObservatory
             case DeviceKind.FilterWheel: FillFilterWheel(properties); break;
             case DeviceKind.Guider: FillGuider(properties); break;
             case DeviceKind.Rotator: FillRotator(properties); break;
-            case DeviceKind.FlatPanel: FillFlatDevice(properties); break;
+            case DeviceKind.FlatDevice: FillFlatDevice(properties); break;
             case DeviceKind.Dome: FillDome(properties); break;
             case DeviceKind.Switch: FillSwitch(properties); break;
             case DeviceKind.Weather: FillWeather(properties); break;
@@ -392,11 +392,11 @@ public sealed partial class NinaObservatory
             Stars: point.Stars,
             Mean: Number(point.Mean),
             Median: Number(point.Median),
-            StdDev: Number(point.StDev),
-            Temperature: Number(point.Temperature),
-            Rms: Positive(point.Rms),
-            Target: string.IsNullOrEmpty(point.Target?.Name) ? null : point.Target!.Name,
-            Path: string.IsNullOrEmpty(point.LocalPath) ? null : point.LocalPath,
+            StandardDeviation: Number(point.StDev),
+            CameraTemperature: Number(point.Temperature),
+            GuidingRmsArcsec: Positive(point.Rms),
+            TargetName: string.IsNullOrEmpty(point.Target?.Name) ? null : point.Target!.Name,
+            FilePath: string.IsNullOrEmpty(point.LocalPath) ? null : point.LocalPath,
             FwhmPixels: Positive(point.FWHMPixels),
             Eccentricity: Number(point.Eccentricity),
             FocuserPosition: point.FocuserPosition > 0 ? point.FocuserPosition : null);

@@ -26,11 +26,11 @@ public static class PropertyBags
     /// Converts a live object to a JSON-friendly bag: an empty one for <c>null</c>, and a bag holding the
     /// converted value under <c>value</c> when it does not convert to a bag itself.
     /// </summary>
-    public static Dictionary<string, object?> FromObject(object? value, IReadOnlyCollection<string>? exclude = null, int maxDepth = DefaultMaxDepth, int maxItems = DefaultMaxItems)
+    public static Dictionary<string, object?> FromObject(object? value, IReadOnlyCollection<string>? exclude = null, int maxDepth = DefaultMaxDepth, int maxItems = DefaultMaxItems, int maxStringLength = int.MaxValue)
     {
         // Each call builds its own Options, so concurrent conversions never share a path or
         // exclusion set.
-        var options = new Options(exclude, maxDepth, maxItems);
+        var options = new Options(exclude, maxDepth, maxItems, maxStringLength);
         var converted = Convert(value, options, 0);
         return converted switch
         {
@@ -41,8 +41,8 @@ public static class PropertyBags
     }
 
     /// <summary>The bags an entry carries when it lists things rather than describing one.</summary>
-    public static List<IReadOnlyDictionary<string, object?>> FromList<T>(IEnumerable<T>? values, IReadOnlyCollection<string>? exclude = null, int maxDepth = DefaultMaxDepth, int maxItems = DefaultMaxItems)
-        => values?.Select(value => FromObject(value, exclude, maxDepth, maxItems)).ToList<IReadOnlyDictionary<string, object?>>() ?? [];
+    public static List<IReadOnlyDictionary<string, object?>> FromList<T>(IEnumerable<T>? values, IReadOnlyCollection<string>? exclude = null, int maxDepth = DefaultMaxDepth, int maxItems = DefaultMaxItems, int maxStringLength = int.MaxValue)
+        => values?.Select(value => FromObject(value, exclude, maxDepth, maxItems, maxStringLength)).ToList<IReadOnlyDictionary<string, object?>>() ?? [];
 
     /// <summary>
     /// Reflection runs once per type. GetOrAdd may run the factory twice under a race, which only
@@ -67,7 +67,10 @@ public static class PropertyBags
 
         switch (value)
         {
-            case string or bool:
+            // Strings longer than the bound are cut, so one long text cannot swamp a result.
+            case string text:
+                return text.Length > options.MaxStringLength ? text[..options.MaxStringLength] + "…" : text;
+            case bool:
                 return value;
             case char c:
                 return c.ToString();
@@ -221,7 +224,7 @@ public static class PropertyBags
     /// Keyed by reference equality, so a type that overrides <c>Equals</c> and yields an equal but distinct
     /// instance of itself is not mistaken for a cycle.
     /// </remarks>
-    private sealed class Options(IReadOnlyCollection<string>? exclude, int maxDepth, int maxItems)
+    private sealed class Options(IReadOnlyCollection<string>? exclude, int maxDepth, int maxItems, int maxStringLength = int.MaxValue)
     {
         /// <summary>
         /// Exclusions match the CLR property name, case-insensitively, before it is camelCased.
@@ -239,6 +242,8 @@ public static class PropertyBags
         public int MaxDepth { get; } = Math.Max(1, maxDepth);
 
         public int MaxItems { get; } = Math.Max(0, maxItems);
+
+        public int MaxStringLength { get; } = Math.Max(0, maxStringLength);
 
         public bool IsExcluded(string name) => excluded.Contains(name);
 

@@ -30,18 +30,18 @@ public sealed partial class NinaSequenceService {
         try {
             SequencerAccess? access = this.TryGetAccess(out _);
             if (access == null) {
-                return new SequenceSnapshot(Initialized: false, Running: false, Title: null, Roots: Array.Empty<SequenceNode>());
+                return new SequenceSnapshot(Initialized: false, Running: false, Name: null, Nodes: Array.Empty<SequenceNode>());
             }
 
             int depth = Math.Clamp(maxDepth, 1, MaxSnapshotDepth);
             SequenceNode root = this.BuildNode(access.Root, string.Empty, depth);
             // Running also covers a start that was requested through the MCP and is still pending.
-            return new SequenceSnapshot(Initialized: true, Running: access.ViewModel.IsRunning || this.IsStartPending(), Title: NinaSequenceService.SafeTitle(access.Root), Roots: new SequenceNode[1] { root });
+            return new SequenceSnapshot(Initialized: true, Running: access.ViewModel.IsRunning || this.IsStartPending(), Name: NinaSequenceService.SafeTitle(access.Root), Nodes: new SequenceNode[1] { root });
         } catch (Exception ex) {
             Logger.Error("MCP: building the sequence snapshot failed", ex);
             // After a failure the snapshot reports itself as not initialized, even when the
             // sequencer is.
-            return new SequenceSnapshot(Initialized: false, Running: this.IsRunningOrStarting(), Title: null, Roots: Array.Empty<SequenceNode>());
+            return new SequenceSnapshot(Initialized: false, Running: this.IsRunningOrStarting(), Name: null, Nodes: Array.Empty<SequenceNode>());
         }
     }
 
@@ -178,7 +178,7 @@ public sealed partial class NinaSequenceService {
             }
         }
 
-        return new SequenceNode(Path: path, Name: NinaSequenceService.DisplayName(item), TypeName: item.GetType().Name, Status: NinaSequenceService.FormatStatus(item.Status), Details: details, Children: children);
+        return new SequenceNode(Path: path, Name: NinaSequenceService.DisplayName(item), Type: item.GetType().Name, Status: NinaSequenceService.FormatStatus(item.Status), Details: details, Children: children);
     }
 
     private static void AddDetails(ISequenceItem item, Dictionary<string, object?> details) {
