@@ -42,7 +42,7 @@ namespace NINA.Rig {
             FlatDevice = new FlatDeviceMediator();
             Dome = new DomeMediator(Telescope);
             Switch = new SwitchMediator();
-            Weather = new DeviceMediator<IWeatherDataVM, IWeatherDataConsumer, WeatherDataInfo>("Simulated weather");
+            Weather = new WeatherDataMediator();
             SafetyMonitor = new SafetyMonitorMediator();
             Imaging = new ImagingMediator(this);
         }
@@ -58,7 +58,7 @@ namespace NINA.Rig {
         public FlatDeviceMediator FlatDevice { get; }
         public DomeMediator Dome { get; }
         public SwitchMediator Switch { get; }
-        public DeviceMediator<IWeatherDataVM, IWeatherDataConsumer, WeatherDataInfo> Weather { get; }
+        public WeatherDataMediator Weather { get; }
         public SafetyMonitorMediator SafetyMonitor { get; }
         public ImagingMediator Imaging { get; }
         public ImageHistoryStore History { get; } = new ImageHistoryStore();
@@ -530,6 +530,8 @@ namespace NINA.Rig {
             return Task.CompletedTask;
         }
     }
+
+    public class WeatherDataMediator() : DeviceMediator<IWeatherDataVM, IWeatherDataConsumer, WeatherDataInfo>("Simulated weather station"), IWeatherDataMediator { }
 
     public class SafetyMonitorMediator() : DeviceMediator<ISafetyMonitorVM, ISafetyMonitorConsumer, SafetyMonitorInfo>("Simulated safety monitor"), ISafetyMonitorMediator {
         public event EventHandler<IsSafeEventArgs> IsSafeChanged;
