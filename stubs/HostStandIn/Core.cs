@@ -60,7 +60,7 @@ namespace NINA.Core.Utility {
 
     public static class CoreUtil {
         /// <summary>The application's data folder: NINA under the local application data folder.</summary>
-        public static string APPLICATIONTEMPPATH = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "NINA");
+        public static string APPLICATIONTEMPPATH = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "NINA");
     }
 
     /// <summary>
