@@ -94,6 +94,12 @@ namespace NINA.Rig {
             Broadcast();
         }
 
+        /// <summary>The device drops off without a disconnect request, as when its cable is pulled.</summary>
+        public void LoseConnection() {
+            Info.Connected = false;
+            Broadcast();
+        }
+
         public void RegisterConsumer(TConsumer consumer) { lock (consumers) consumers.Add(consumer); }
         public void RemoveConsumer(TConsumer consumer) { lock (consumers) consumers.Remove(consumer); }
 
@@ -581,7 +587,14 @@ namespace NINA.Rig {
                 var folder = rig.Profile.FilePath;
                 Directory.CreateDirectory(folder);
                 point.LocalPath = Path.Combine(folder, FormattableString.Invariant($"{point.dateTime:yyyy-MM-dd_HH-mm-ss}_{filter}_{sequence.ExposureTime:0.##}s_{point.Id:0000}.fits"));
-                await File.WriteAllTextAsync(point.LocalPath, FormattableString.Invariant($"SIMPLE  = T / simulated frame {point.Id}, {point.Stars} stars, HFR {point.HFR:0.00}"), token);
+                try {
+                    await File.WriteAllTextAsync(point.LocalPath, FormattableString.Invariant($"SIMPLE  = T / simulated frame {point.Id}, {point.Stars} stars, HFR {point.HFR:0.00}"), token);
+                } catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) {
+                    if (ImageSaveFailed is { } failed) {
+                        await failed(this, new ImageSaveFailedEventArgs { Exception = ex, FailureStage = ImageSaveFailureStage.Write, FilePath = point.LocalPath });
+                    }
+                    throw;
+                }
                 ImageSaved?.Invoke(this, new ImageSavedEventArgs {
                     PathToImage = new Uri(point.LocalPath), Filter = filter, Duration = sequence.ExposureTime,
                     StarDetectionAnalysis = new StarDetection(point.HFR, point.Stars),
