@@ -79,7 +79,7 @@ namespace NINA.Rig {
         public string Name => Info.Name;
         public event Func<object, EventArgs, Task> Disconnected;
 
-        public TInfo GetInfo() => Info;
+        public virtual TInfo GetInfo() => Info;
         public IDevice GetDevice() => Info.Connected ? this : null;
 
         public virtual Task<bool> Connect() {
@@ -211,6 +211,12 @@ namespace NINA.Rig {
             Info.SideOfPier = hourAngle < 0 ? PierSide.pierWest : PierSide.pierEast;
             Info.TimeToMeridianFlip = hourAngle < 0 ? -hourAngle : 24 - hourAngle;
             Info.UTCDate = now;
+        }
+
+        /// <summary>Altitude, azimuth, sidereal time and pier side follow the clock while the mount tracks.</summary>
+        public override TelescopeInfo GetInfo() {
+            if (Connected) Refresh();
+            return Info;
         }
 
         public Coordinates GetCurrentPosition() => Info.Coordinates;
@@ -361,13 +367,13 @@ namespace NINA.Rig {
         /// <summary>Records an alert and tells listeners about it.</summary>
         public void Alert(AdvancedGuiderAlert alert) {
             lock (steps) alerts.Add(alert);
-            AdvancedGuiderEvent?.Invoke(this, new AdvancedGuiderEventArgs { Type = "Alert", Payload = alert });
+            AdvancedGuiderEvent?.Invoke(this, new AdvancedGuiderEventArgs { Type = "alert", Payload = alert });
         }
 
         /// <summary>Records an incident and tells listeners it was saved.</summary>
         public void Record(GuideIncident incident) {
             lock (steps) incidents.Insert(0, incident);
-            AdvancedGuiderEvent?.Invoke(this, new AdvancedGuiderEventArgs { Type = "Incident", Payload = new AdvancedIncidentEvent { Action = "saved", Id = incident.Id, Summary = incident.Summary } });
+            AdvancedGuiderEvent?.Invoke(this, new AdvancedGuiderEventArgs { Type = "incident", Payload = new AdvancedIncidentEvent { Action = "saved", Id = incident.Id, Summary = incident.Summary } });
         }
 
         public object GetStatus() { lock (steps) return new { State, Steps = steps.Count, Alerts = alerts.Count, SessionStart = sessionStart }; }

@@ -1,4 +1,7 @@
 using System.Text.Json.Nodes;
+using Microsoft.Extensions.DependencyInjection;
+using NINA.Equipment.Equipment.MyGuider.Advanced;
+using NINA.Rig;
 
 namespace NINA.Tests;
 
@@ -134,10 +137,28 @@ public class ToolJobTests
         Assert.False((await server.CallAsync("stop_guiding")).IsError);
         var coach = (await server.CallAsync("get_guiding_coach_report", new { max_history = 5 })).Json!;
         Assert.Single(coach["data"]!["history"]!.AsArray());
-        Assert.Equal(0, (int)(await server.CallAsync("list_guide_incidents")).Json!["data"]!["total"]!);
-        var incident = await server.CallAsync("get_guide_incident", new { id = "nope" });
-        Assert.True(incident.IsError);
-        Assert.Contains("list_guide_incidents", incident.Text);
+        var unknown = await server.CallAsync("get_guide_incident", new { id = "nope" });
+        Assert.True(unknown.IsError);
+        Assert.Contains("list_guide_incidents", unknown.Text);
+
+        // What the internal guider records reaches the incident tools and the event log.
+        var cursor = (long)(await server.CallAsync("get_events")).Json!["nextSinceId"]!;
+        var guider = server.Services.GetRequiredService<SimulatedRig>().InternalGuider;
+        guider.Alert(new AdvancedGuiderAlert { Severity = "Warning", Title = "Star lost", Detail = "3 frames without a star", CodeName = "STAR_LOST" });
+        guider.Record(new GuideIncident
+        {
+            Id = "inc-1", Time = DateTime.Now, Summary = new IncidentSummary { Kind = "StarLost", FrameCount = 12, Cause = "clouds" },
+            Frames = Enumerable.Range(0, 12).Select(frame => (object)new { Frame = frame, Stars = new[] { 1, 2 } }).ToList(),
+        });
+        var events = (await server.CallAsync("get_events", new { since_id = cursor })).Json!["events"]!.AsArray();
+        Assert.Equal(["Star lost: 3 frames without a star", "Guiding incident saved (StarLost, 12 frames); get_guide_incident has the details."],
+            events.Select(entry => (string)entry!["message"]!));
+        Assert.Equal("warning", (string)events[0]!["severity"]!);
+        Assert.Equal(1, (int)(await server.CallAsync("list_guide_incidents")).Json!["data"]!["total"]!);
+        var incident = (await server.CallAsync("get_guide_incident", new { id = "inc-1", frames = 3 })).Json!["data"]!;
+        Assert.Equal(12, (int)incident["framesTotal"]!);
+        Assert.Equal([9, 10, 11], incident["frames"]!.AsArray().Select(frame => (int)frame!["frame"]!));
+        Assert.Null(incident["frames"]![0]!["stars"]);
     }
 
     [Fact]
