@@ -40,10 +40,14 @@ public class ToolJobTests
     public async Task TheMountSlewsTracksHomesAndParks()
     {
         await using var server = await SimulatedServer.StartAsync();
-        await server.PrepareRigAsync("mount");
+        await server.PrepareRigAsync("mount", "guider");
+        await server.JobAsync("start_guiding");
 
+        // Guiding stops for the slew and starts again after it.
         var slew = await server.JobAsync("slew_mount", new { ra = 5.5883, dec = -5.39 });
         Assert.True((bool)slew["success"]!, (string?)slew["message"]);
+        Assert.EndsWith("Guiding was stopped for the slew and started again.", (string)slew["message"]!);
+        Assert.Equal("Guiding", (string)(await server.DeviceAsync("guider"))["properties"]!["state"]!);
         var mount = (await server.DeviceAsync("mount"))["properties"]!;
         Assert.Equal(5.5883, (double)mount["raHours"]!, 4);
         Assert.Equal(-5.39, (double)mount["decDegrees"]!, 4);
@@ -301,6 +305,11 @@ public class ToolJobTests
         Assert.Equal("cancelled", (string)cancelled["state"]!);
 
         var capture = (await server.CallAsync("capture_image", new { exposure_seconds = 600, wait_seconds = 0 })).Json!["job"]!;
+        // A job holds its device: a second capture and a focuser move are refused meanwhile.
+        var busy = await server.CallAsync("capture_image", new { exposure_seconds = 1 });
+        Assert.True(busy.IsError);
+        Assert.Contains($"The camera is busy with job {capture["id"]}", busy.Text);
+        Assert.True((await server.CallAsync("move_focuser", new { position = 100 })).IsError);
         var stop = (await server.CallAsync("stop_all")).Json!;
         Assert.All(stop["steps"]!.AsArray(), step => Assert.True((bool)step!["ok"]!));
         var ended = (await server.CallAsync("get_job", new { job_id = (string)capture["id"]!, wait_seconds = 10 })).Json!["job"]!;
