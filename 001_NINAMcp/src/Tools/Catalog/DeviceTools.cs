@@ -4,8 +4,34 @@ using NINA.Mcp.Observatory;
 
 namespace NINA.Mcp.Tools.Catalog;
 
-/// <summary>Connects one device as a background job holding it.</summary>
-internal sealed class ConnectDeviceTool(IPinsObservatory observatory) : ObservatoryTool(observatory)
+/// <summary>
+/// Connects or disconnects one device as a background job holding it; refused while the advanced
+/// sequence runs.
+/// </summary>
+internal abstract class DeviceConnectionTool(
+    IPinsObservatory observatory,
+    string kind,
+    string verb,
+    Func<IPinsObservatory, DeviceKind, CancellationToken, Task<OperationResult>> action) : ObservatoryTool(observatory)
+{
+    public override SequenceGuard Guard => SequenceGuard.Strict;
+
+    protected override bool StartsJob => true;
+
+    protected override void DefineArguments(ToolSchema arguments) =>
+        arguments.Enum("device", $"The device to {verb.ToLowerInvariant()}.", DeviceKinds.All, required: true);
+
+    protected override Task<ToolCallResult> ExecuteAsync(ToolArguments arguments, ToolContext context, CancellationToken cancellationToken)
+    {
+        var device = DeviceKinds.Read(arguments, "device");
+        var name = DeviceKinds.ToName(device);
+        return RunJobAsync(arguments, context, new JobRequest(kind, verb + " " + name, name),
+            async token => JobPayload.ToOutcome(await action(Observatory, device, token).ConfigureAwait(false)), cancellationToken);
+    }
+}
+
+internal sealed class ConnectDeviceTool(IPinsObservatory observatory)
+    : DeviceConnectionTool(observatory, "connect", "Connect", (target, device, token) => target.ConnectAsync(device, token))
 {
     public override string Name => "connect_device";
     public override string Title => "Connect device";
@@ -14,25 +40,10 @@ internal sealed class ConnectDeviceTool(IPinsObservatory observatory) : Observat
         "Connects one device of the profile: " + string.Join(", ", DeviceKinds.All) + " (switch is the powerbox / auxiliary switches). get_status shows what is connected. Runs as a background job holding the device. Refused while the advanced sequence runs.";
 
     public override ToolAnnotations Annotations => ToolAnnotations.Change;
-
-    public override SequenceGuard Guard => SequenceGuard.Strict;
-
-    protected override bool StartsJob => true;
-
-    protected override void DefineArguments(ToolSchema arguments) =>
-        arguments.Enum("device", "The device to connect.", DeviceKinds.All, required: true);
-
-    protected override Task<ToolCallResult> ExecuteAsync(ToolArguments arguments, ToolContext context, CancellationToken cancellationToken)
-    {
-        var kind = DeviceKinds.Read(arguments, "device");
-        var device = DeviceKinds.ToName(kind);
-        return RunJobAsync(arguments, context, new JobRequest("connect", "Connect " + device, device),
-            async token => JobPayload.ToOutcome(await Observatory.ConnectAsync(kind, token).ConfigureAwait(false)), cancellationToken);
-    }
 }
 
-/// <summary>Disconnects one device as a background job holding it.</summary>
-internal sealed class DisconnectDeviceTool(IPinsObservatory observatory) : ObservatoryTool(observatory)
+internal sealed class DisconnectDeviceTool(IPinsObservatory observatory)
+    : DeviceConnectionTool(observatory, "disconnect", "Disconnect", (target, device, token) => target.DisconnectAsync(device, token))
 {
     public override string Name => "disconnect_device";
     public override string Title => "Disconnect device";
@@ -41,21 +52,6 @@ internal sealed class DisconnectDeviceTool(IPinsObservatory observatory) : Obser
         "Disconnects one device: " + string.Join(", ", DeviceKinds.All) + ". Warm the camera (warm_camera) and park the mount first at the end of a session. Runs as a background job holding the device; refused while a job holds it and while the advanced sequence runs.";
 
     public override ToolAnnotations Annotations => ToolAnnotations.Hardware;
-
-    public override SequenceGuard Guard => SequenceGuard.Strict;
-
-    protected override bool StartsJob => true;
-
-    protected override void DefineArguments(ToolSchema arguments) =>
-        arguments.Enum("device", "The device to disconnect.", DeviceKinds.All, required: true);
-
-    protected override Task<ToolCallResult> ExecuteAsync(ToolArguments arguments, ToolContext context, CancellationToken cancellationToken)
-    {
-        var kind = DeviceKinds.Read(arguments, "device");
-        var device = DeviceKinds.ToName(kind);
-        return RunJobAsync(arguments, context, new JobRequest("disconnect", "Disconnect " + device, device),
-            async token => JobPayload.ToOutcome(await Observatory.DisconnectAsync(kind, token).ConfigureAwait(false)), cancellationToken);
-    }
 }
 
 /// <summary>Moves the focuser to an absolute position as a background job holding the focuser.</summary>
