@@ -37,6 +37,7 @@ namespace NINA.Rig {
             Telescope = new TelescopeMediator(profile);
             Focuser = new FocuserMediator();
             FilterWheel = new FilterWheelMediator(profile);
+            InternalGuider = new InternalGuider(this);
             Guider = new GuiderMediator(InternalGuider);
             Rotator = new RotatorMediator();
             FlatDevice = new FlatDeviceMediator();
@@ -52,7 +53,7 @@ namespace NINA.Rig {
         public TelescopeMediator Telescope { get; }
         public FocuserMediator Focuser { get; }
         public FilterWheelMediator FilterWheel { get; }
-        public InternalGuider InternalGuider { get; } = new InternalGuider();
+        public InternalGuider InternalGuider { get; }
         public GuiderMediator Guider { get; }
         public RotatorMediator Rotator { get; }
         public FlatDeviceMediator FlatDevice { get; }
@@ -64,6 +65,13 @@ namespace NINA.Rig {
         public ImageHistoryStore History { get; } = new ImageHistoryStore();
         public ApplicationStatusMediator Status { get; } = new ApplicationStatusMediator();
         public IAutoFocusVMFactory AutoFocus => new AutoFocusVM(this);
+
+        /// <summary>What closes the light path, for the camera and the guide camera alike: a connected flat device
+        /// whose cover is not open, or a connected dome whose shutter is not open. Null while the path is open.</summary>
+        public string LightPathBlock() =>
+            FlatDevice.GetInfo() is { Connected: true, CoverState: not CoverState.Open } cover ? $"{cover.Name} cover {cover.CoverState}"
+            : Dome.GetInfo() is { Connected: true, ShutterStatus: not ShutterState.ShutterOpen } dome ? $"{dome.Name} shutter {dome.ShutterStatus}"
+            : null;
     }
 
     public class DeviceMediator<TVM, TConsumer, TInfo> : IDeviceMediator<TVM, TConsumer, TInfo>, IDevice
@@ -335,9 +343,12 @@ namespace NINA.Rig {
         }
     }
 
-    /// <summary>The internal guider: records its state, steps and alerts, and a coach report card per guiding session.</summary>
-    public class InternalGuider : IGuider, IAdvancedGuider, IGuidingCoach, IGuideIncidentRecorder {
+    /// <summary>The internal guider: records its state, steps and alerts, and a coach report card per guiding session.
+    /// While it guides it takes a guide frame every GuideExposure; when the light path closes it loses its star.</summary>
+    public class InternalGuider(SimulatedRig rig) : IGuider, IAdvancedGuider, IGuidingCoach, IGuideIncidentRecorder {
+        private static readonly TimeSpan GuideExposure = TimeSpan.FromSeconds(2);
         private readonly List<object> steps = new();
+        private readonly List<object> frames = new();
         private readonly List<AdvancedGuiderAlert> alerts = new();
         private readonly List<object> reportCards = new();
         private readonly List<GuideIncident> incidents = new();
@@ -351,7 +362,33 @@ namespace NINA.Rig {
             lock (steps) {
                 State = "Guiding";
                 sessionStart = DateTime.Now;
+                frames.Clear();
                 steps.Add(new { Time = DateTime.Now, Kind = calibrate ? "calibrated" : "started" });
+            }
+            _ = Guide(sessionStart);
+        }
+
+        /// <summary>Guides one session: a frame per exposure until the session ends. The frame that finds the light
+        /// path closed has no star; that loss raises a STAR_LOST alert and records an incident with the frames so far.</summary>
+        private async Task Guide(DateTime? session) {
+            var lost = false;
+            while (true) {
+                await Task.Delay(GuideExposure);
+                var block = rig.LightPathBlock();
+                GuideIncident incident;
+                lock (steps) {
+                    if (State != "Guiding" || sessionStart != session) return;
+                    frames.Add(new { Frame = frames.Count + 1, Time = DateTime.Now, Stars = block is null ? 1 : 0, RmsArcsec = rig.Guider.GetInfo().RMSError.Total.Arcseconds });
+                    var wasLost = lost;
+                    lost = block is not null;
+                    if (!lost || wasLost) continue;
+                    incident = new GuideIncident {
+                        Id = $"incident-{incidents.Count + 1}", Time = DateTime.Now, Frames = frames.ToList(),
+                        Summary = new IncidentSummary { Kind = "StarLost", Cause = $"light path closed: {block}", FrameCount = frames.Count },
+                    };
+                }
+                Alert(new AdvancedGuiderAlert { Severity = "Warning", CodeName = "STAR_LOST", Title = "Guide star lost", Detail = $"no star in frame {incident.Summary.FrameCount}, {incident.Summary.Cause}", IncidentId = incident.Id });
+                Record(incident);
             }
         }
 
@@ -568,9 +605,7 @@ namespace NINA.Rig {
             await rig.Camera.Expose(sequence.ExposureTime, token);
 
             var focuser = rig.Focuser.GetInfo();
-            var covered = rig.FlatDevice.GetInfo() is { Connected: true, CoverState: not CoverState.Open };
-            var closedDome = rig.Dome.GetInfo() is { Connected: true, ShutterStatus: not ShutterState.ShutterOpen };
-            var dark = covered || closedDome || sequence.ImageType is "DARK" or "BIAS";
+            var dark = rig.LightPathBlock() is not null || sequence.ImageType is "DARK" or "BIAS";
             var defocus = focuser.Connected ? Math.Abs(focuser.Position - FocuserMediator.BestFocus) / 400.0 : 2;
             var filter = rig.FilterWheel.GetInfo().SelectedFilter?.Name ?? sequence.FilterType?.Name;
             var sky = dark ? 0 : 40 * sequence.ExposureTime * camera.BinX * camera.BinX;

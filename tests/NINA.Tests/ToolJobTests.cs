@@ -1,7 +1,4 @@
 using System.Text.Json.Nodes;
-using Microsoft.Extensions.DependencyInjection;
-using NINA.Equipment.Equipment.MyGuider.Advanced;
-using NINA.Rig;
 
 namespace NINA.Tests;
 
@@ -131,38 +128,43 @@ public class ToolJobTests
     public async Task GuidingReportsAndTheCoach()
     {
         await using var server = await SimulatedServer.StartAsync();
-        await server.PrepareRigAsync("guider");
+        await server.PrepareRigAsync("guider", "camera", "flat_device");
 
         Assert.True((bool)(await server.JobAsync("start_guiding"))["success"]!);
         var report = (await server.CallAsync("get_guider_report")).Json!;
         Assert.True((bool)report["advanced"]!);
         Assert.Equal("Guiding", (string)report["status"]!["state"]!);
-
-        Assert.False((await server.CallAsync("stop_guiding")).IsError);
-        var coach = (await server.CallAsync("get_guiding_coach_report", new { max_history = 5 })).Json!;
-        Assert.Single(coach["data"]!["history"]!.AsArray());
         var unknown = await server.CallAsync("get_guide_incident", new { id = "nope" });
         Assert.True(unknown.IsError);
         Assert.Contains("list_guide_incidents", unknown.Text);
 
-        // What the internal guider records reaches the incident tools and the event log.
+        // Closing the cover while guiding loses the guide star: one alert and one incident reach the tools and the event log.
         var cursor = (long)(await server.CallAsync("get_events")).Json!["nextSinceId"]!;
-        var guider = server.Services.GetRequiredService<SimulatedRig>().InternalGuider;
-        guider.Alert(new AdvancedGuiderAlert { Severity = "Warning", Title = "Star lost", Detail = "3 frames without a star", CodeName = "STAR_LOST" });
-        guider.Record(new GuideIncident
+        await server.JobAsync("control_flat_device", new { action = "close_cover" });
+        var events = new List<JsonNode>();
+        while (events.Count < 2)
         {
-            Id = "inc-1", Time = DateTime.Now, Summary = new IncidentSummary { Kind = "StarLost", FrameCount = 12, Cause = "clouds" },
-            Frames = Enumerable.Range(0, 12).Select(frame => (object)new { Frame = frame, Stars = new[] { 1, 2 } }).ToList(),
-        });
-        var events = (await server.CallAsync("get_events", new { since_id = cursor })).Json!["events"]!.AsArray();
-        Assert.Equal(["Star lost: 3 frames without a star", "Guiding incident saved (StarLost, 12 frames); get_guide_incident has the details."],
-            events.Select(entry => (string)entry!["message"]!));
-        Assert.Equal("warning", (string)events[0]!["severity"]!);
-        Assert.Equal(1, (int)(await server.CallAsync("list_guide_incidents")).Json!["data"]!["total"]!);
-        var incident = (await server.CallAsync("get_guide_incident", new { id = "inc-1", frames = 3 })).Json!["data"]!;
-        Assert.Equal(12, (int)incident["framesTotal"]!);
-        Assert.Equal([9, 10, 11], incident["frames"]!.AsArray().Select(frame => (int)frame!["frame"]!));
+            var read = (await server.CallAsync("get_events", new { since_id = cursor, wait_seconds = 10 })).Json!;
+            Assert.NotEmpty(read["events"]!.AsArray());
+            events.AddRange(read["events"]!.AsArray().Select(entry => entry!).Where(entry => (string)entry["kind"]! == "guider"));
+            cursor = (long)read["nextSinceId"]!;
+        }
+        Assert.StartsWith("Guide star lost: no star in frame ", (string)events[0]["message"]!);
+        Assert.Contains("Simulated flat panel cover", (string)events[0]["message"]!);
+        Assert.Matches(@"^Guiding incident saved \(StarLost, \d+ frames\)", (string)events[1]["message"]!);
+        Assert.Single((await server.CallAsync("get_guider_report")).Json!["alerts"]!.AsArray());
+        var list = (await server.CallAsync("list_guide_incidents")).Json!["data"]!;
+        Assert.Equal(1, (int)list["total"]!);
+        var id = (string)list["incidents"]![0]!["id"]!;
+        Assert.Equal(id, (string)events[0]["data"]!["incidentId"]!);
+        var incident = (await server.CallAsync("get_guide_incident", new { id, frames = 1 })).Json!["data"]!;
+        Assert.Equal((int)incident["summary"]!["frameCount"]!, (int)incident["framesTotal"]!);
+        Assert.Equal((int)incident["framesTotal"]!, (int)incident["frames"]![0]!["frame"]!);
         Assert.Null(incident["frames"]![0]!["stars"]);
+
+        Assert.False((await server.CallAsync("stop_guiding")).IsError);
+        var coach = (await server.CallAsync("get_guiding_coach_report", new { max_history = 5 })).Json!;
+        Assert.Single(coach["data"]!["history"]!.AsArray());
     }
 
     [Fact]
