@@ -151,6 +151,7 @@ public class ToolJobTests
         }
         Assert.StartsWith("Guide star lost: no star in frame ", (string)events[0]["message"]!);
         Assert.Contains("Simulated flat panel cover", (string)events[0]["message"]!);
+        Assert.Equal("warning", (string)events[0]["severity"]!);
         Assert.Matches(@"^Guiding incident saved \(StarLost, \d+ frames\)", (string)events[1]["message"]!);
         Assert.Single((await server.CallAsync("get_guider_report")).Json!["alerts"]!.AsArray());
         var list = (await server.CallAsync("list_guide_incidents")).Json!["data"]!;
