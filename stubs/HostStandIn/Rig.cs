@@ -349,10 +349,12 @@ namespace NINA.Rig {
         private static readonly TimeSpan GuideExposure = TimeSpan.FromSeconds(2);
         private readonly List<object> steps = new();
         private readonly List<object> frames = new();
+        private readonly List<object> samples = new();
         private readonly List<AdvancedGuiderAlert> alerts = new();
         private readonly List<object> reportCards = new();
         private readonly List<GuideIncident> incidents = new();
         private DateTime? sessionStart;
+        private int sessionAlertsFrom;
 
         public string Name => "Internal guider";
         public string State { get; private set; } = "Stopped";
@@ -363,6 +365,8 @@ namespace NINA.Rig {
                 State = "Guiding";
                 sessionStart = DateTime.Now;
                 frames.Clear();
+                samples.Clear();
+                sessionAlertsFrom = alerts.Count;
                 steps.Add(new { Time = DateTime.Now, Kind = calibrate ? "calibrated" : "started" });
             }
             _ = Guide(sessionStart);
@@ -378,7 +382,9 @@ namespace NINA.Rig {
                 GuideIncident incident;
                 lock (steps) {
                     if (State != "Guiding" || sessionStart != session) return;
-                    frames.Add(new { Frame = frames.Count + 1, Time = DateTime.Now, Stars = block is null ? 1 : 0, RmsArcsec = rig.Guider.GetInfo().RMSError.Total.Arcseconds });
+                    var error = rig.Guider.GetInfo().RMSError;
+                    frames.Add(new { Frame = frames.Count + 1, Time = DateTime.Now, Stars = block is null ? 1 : 0, RmsArcsec = error.Total.Arcseconds });
+                    samples.Add(new { Frame = frames.Count, RaArcsec = error.RA.Arcseconds, DecArcsec = error.Dec.Arcseconds });
                     var wasLost = lost;
                     lost = block is not null;
                     if (!lost || wasLost) continue;
@@ -397,7 +403,9 @@ namespace NINA.Rig {
                 if (State != "Guiding") return;
                 State = "Stopped";
                 steps.Add(new { Time = DateTime.Now, Kind = "stopped" });
-                reportCards.Insert(0, new { Started = sessionStart, Ended = DateTime.Now, Verdict = "No guiding errors were recorded." });
+                var lost = alerts.Count - sessionAlertsFrom;
+                var verdict = lost == 0 ? "No guiding errors were recorded." : $"{lost} guide star loss{(lost == 1 ? " was" : "es were")} recorded.";
+                reportCards.Insert(0, new { Started = sessionStart, Ended = DateTime.Now, Verdict = verdict, Samples = samples.ToList() });
             }
         }
 

@@ -163,9 +163,21 @@ public class ToolJobTests
         Assert.Equal((int)incident["framesTotal"]!, (int)incident["frames"]![0]!["frame"]!);
         Assert.Null(incident["frames"]![0]!["stars"]);
 
+        // The session's report card tells of its star loss and carries one sample per guide frame only when asked.
         Assert.False((await server.CallAsync("stop_guiding")).IsError);
-        var coach = (await server.CallAsync("get_guiding_coach_report", new { max_history = 5 })).Json!;
-        Assert.Single(coach["data"]!["history"]!.AsArray());
+        var card = Assert.Single((await server.CallAsync("get_guiding_coach_report", new { max_history = 5 })).Json!["data"]!["history"]!.AsArray())!;
+        Assert.Equal("1 guide star loss was recorded.", (string)card["verdict"]!);
+        Assert.Null(card["samples"]);
+        var samples = (await server.CallAsync("get_guiding_coach_report", new { include_samples = true })).Json!["data"]!["history"]![0]!["samples"]!.AsArray();
+        Assert.Equal(samples.Count, (int)samples[^1]!["frame"]!);
+        Assert.True(samples.Count >= (int)incident["framesTotal"]!);
+
+        // A later session counts only its own losses.
+        await server.JobAsync("control_flat_device", new { action = "open_cover" });
+        await server.JobAsync("start_guiding");
+        Assert.False((await server.CallAsync("stop_guiding")).IsError);
+        var history = (await server.CallAsync("get_guiding_coach_report")).Json!["data"]!["history"]!.AsArray();
+        Assert.Equal("No guiding errors were recorded.", (string)history[0]!["verdict"]!);
     }
 
     [Fact]
