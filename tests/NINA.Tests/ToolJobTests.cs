@@ -207,6 +207,12 @@ public class ToolJobTests
         Assert.Contains("not synced", (string)unsynced["message"]!);
         await server.JobAsync("move_rotator", new { position = 120, mechanical = true });
         Assert.Equal(120, (double)(await server.DeviceAsync("rotator"))["properties"]!["mechanicalPositionDegrees"]!);
+
+        // A cancelled centering keeps the filter wheel after its job has ended, while the filter is restored.
+        var cancelled = (await server.CallAsync("center_target", new { ra = 1, dec = 2, wait_seconds = 0 })).Json!["job"]!;
+        await server.CallAsync("cancel_job", new { job_id = (string)cancelled["id"]! });
+        await Task.Delay(1000);
+        Assert.Contains("filter_wheel is in use", (await server.CallAsync("change_filter", new { name = "R" })).Text);
     }
 
     [Fact]
@@ -368,6 +374,8 @@ public class ToolJobTests
         // Seen from latitude 47.37, M 42 culminates at 90 - 47.37 - 5.39 degrees.
         Assert.Equal(37.2, (double)targets[0]!["peak"]!["altitude"]!, 0);
         Assert.True((double)targets[1]!["peak"]!["altitude"]! > 80);
+        // The moon sets about an hour after dark begins, so most of the dark hours are moonless.
+        Assert.True((double)plan["moon"]!["moonlessHours"]! > 10);
 
         var log = (await server.CallAsync("read_log", new { min_level = "info", contains = "Simulated rig started" })).Json!;
         Assert.True((int)log["matched"]! >= 1);

@@ -188,6 +188,11 @@ public static class PropertyBags
         var bag = new Dictionary<string, object?>(StringComparer.Ordinal);
         foreach (var property in PropertyCache.GetOrAdd(value.GetType(), ReadableProperties))
         {
+            if (bag.Count >= options.MaxItems)
+            {
+                break;
+            }
+
             if (options.IsExcluded(property.Name))
             {
                 continue;

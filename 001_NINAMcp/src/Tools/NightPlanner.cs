@@ -59,7 +59,7 @@ internal static class NightPlanner
             TotalDarkHours = Round(totalDarkHours, 2),
         };
 
-        double moonlessHours = Hours(Enumerable.Range(0, count).Select(i => dark[i] && sky.MoonAltitude[i] > 0).ToArray(), stepHours);
+        double moonlessHours = Hours(Enumerable.Range(0, count).Select(i => dark[i] && sky.MoonAltitude[i] <= 0).ToArray(), stepHours);
 
         object moon = new
         {

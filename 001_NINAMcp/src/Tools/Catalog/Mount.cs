@@ -365,18 +365,29 @@ internal sealed class CenterTargetTool : ObservatoryTool
 
                 // On cancel the camera and guider are released at once; the filter wheel only
                 // after the restore grace period.
-                using var filterReservation = context.Jobs.Reserve(CenterReservesFilter, description);
+                var filterReservation = context.Jobs.Reserve(CenterReservesFilter, description);
                 // On cancel this releases the camera and guider immediately, before CenterAsync
                 // has returned. At the normal end of the body the usings are disposed in reverse
-                // order, so both registrations are unhooked before either reservation is disposed.
+                // order, so both registrations are unhooked before the reservation is disposed.
                 using var registration = token.Register(reservation.Dispose);
                 // The callback only starts the delay and returns at once, so cancelling is not
                 // held up for FilterRestoreGrace. The later Dispose runs on the default scheduler,
                 // not on the thread that signalled the cancel.
                 using var restoreFilter = token.Register(() => Task.Delay(FilterRestoreGrace).ContinueWith(_ => filterReservation.Dispose(), TaskScheduler.Default));
-                // Centering results go through the plate solve mapping, so a failed centering
-                // still reports its last solution.
-                return PlateSolveTool.ToOutcome(await this.Observatory.CenterAsync(ra, dec, token).ConfigureAwait(false));
+                try
+                {
+                    // Centering results go through the plate solve mapping, so a failed centering
+                    // still reports its last solution.
+                    return PlateSolveTool.ToOutcome(await this.Observatory.CenterAsync(ra, dec, token).ConfigureAwait(false));
+                }
+                finally
+                {
+                    // After a cancel the filter wheel is left to the grace period's callback.
+                    if (!token.IsCancellationRequested)
+                    {
+                        filterReservation.Dispose();
+                    }
+                }
             },
             cancellationToken);
     }

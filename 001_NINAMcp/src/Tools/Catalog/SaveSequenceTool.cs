@@ -81,9 +81,9 @@ internal sealed class SaveSequenceTool : ObservatoryTool
             throw new ToolArgumentException($"Argument 'name' must be at most {MaxNameLength} characters long.");
         }
 
-        // The '\0' default means every character passed IsAllowed.
-        char invalid = name.FirstOrDefault(character => !IsAllowed(character));
-        if (invalid != '\0')
+        // The null default means every character passed IsAllowed.
+        char? invalid = name.Select(character => (char?)character).FirstOrDefault(character => !IsAllowed(character!.Value));
+        if (invalid is not null)
         {
             throw new ToolArgumentException(
                 $"Argument 'name' contains '{invalid}'. Allowed are letters, digits, spaces, '-', '_' and '.'; " +
