@@ -295,6 +295,7 @@ public sealed class PlayModelBacklash : IBacklashCompensation
         PriorFullReversalMs = Math.Max(1, measured);
         Build(measured > 1 ? weights : null);
         Array.Copy(logPrior, logPosterior, logPrior.Length);
+        ExcludeAboveLimit();
         LearnedWindows = 0;
         ResetState();
         return true;
@@ -465,6 +466,7 @@ public sealed class PlayModelBacklash : IBacklashCompensation
     public void ForgetLearned()
     {
         Array.Copy(logPrior, logPosterior, logPrior.Length);
+        ExcludeAboveLimit();
         LearnedWindows = 0;
         LearnCount++;
     }

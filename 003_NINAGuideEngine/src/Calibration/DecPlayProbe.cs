@@ -145,7 +145,7 @@ public sealed class DecPlayProbe
         if (SouthMs >= maxSouthMs) {
             // Accept the measurement when the last South step still moved the
             // star by a whole step.
-            if (takeUp.Count > 0 && takeUp[^1].MovedPx >= stepPx) {
+            if (takeUp.Count > 0 && takeUp[^1].MovedPx - (takeUp.Count > 1 ? takeUp[^2].MovedPx : 0) >= stepPx) {
                 Phase = DecPlayProbePhase.Measured;
                 return null;
             }
