@@ -1,7 +1,7 @@
 namespace NINA.Mcp.Observatory;
 
 /// <summary>
-/// Parsed inputs to a deep-sky catalog search (decision #33). Every filter is optional; with
+/// Parsed inputs to a deep-sky catalog search. Every filter is optional; with
 /// only <see cref="Limit"/> set, the search lists the top-ranked objects regardless of type.
 /// </summary>
 /// <param name="Name">Catalog designation to look up (e.g. <c>M 31</c>, <c>NGC7000</c>) —
@@ -29,10 +29,10 @@ public sealed record CatalogSearch(
     int Limit);
 
 /// <summary>
-/// The outcome of <see cref="ICatalogService.Find"/>. <c>success</c>, when false, means a
+/// The outcome of <see cref="IPinsObservatory.FindTargetsAsync"/>. <c>success</c>, when false, means a
 /// deep-sky database couldn't be loaded (bundled resource missing) or the search was malformed;
 /// otherwise <see cref="Objects"/> holds the matches (empty when nothing matched — a valid
-/// answer, not an error) and is ordered per <c>order</c> (decision #33).
+/// answer, not an error) and is ordered per <c>order</c>.
 /// </summary>
 public sealed record CatalogSearchResult(
     bool Success,
@@ -40,9 +40,8 @@ public sealed record CatalogSearchResult(
     IReadOnlyList<CatalogObject> Objects);
 
 /// <summary>
-/// One deep-sky catalog object as returned by <c>nina.observatory.catalog.search</c> (decision
-/// #33): a primary <see cref="Name"/> plus the names other catalogues use for the same object in
-/// <see cref="Aliases"/> (e.g. <c>M 31</c> for the Andromeda galaxy) so a lookup by any name finds
+/// One deep-sky catalog object as returned by <c>find_targets</c>: a primary <see cref="Name"/>
+/// plus the names other catalogues use for the same object in <see cref="Aliases"/> (e.g. <c>M 31</c> for the Andromeda galaxy) so a lookup by any name finds
 /// it, its type code <see cref="Type"/> (e.g. <c>Gx</c>), its <see cref="Constellation"/>, and its
 /// position (RA in <b>hours</b> <c>[0, 24)</c>, Dec in degrees <c>[-90, 90]</c>).
 /// <see cref="Magnitude"/>, <see cref="SurfaceBrightness"/> and the apparent

@@ -118,7 +118,7 @@ public sealed class McpHttpEndpoint
         }
     }
 
-    /// <summary>GET /mcp delivers server-initiated messages. Absent (rule R11).</summary>
+    /// <summary>GET /mcp delivers server-initiated messages. Absent.</summary>
     public async Task HandleGetAsync(HttpContext context)
     {
         if (!await CheckSecurityAsync(context).ConfigureAwait(false))

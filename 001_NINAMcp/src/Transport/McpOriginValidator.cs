@@ -3,7 +3,7 @@ using System.Net.Sockets;
 
 namespace NINA.Mcp.Transport;
 
-/// <summary>Validates the Origin header (rules R8, R9, R10).</summary>
+/// <summary>Validates the Origin header.</summary>
 public sealed class McpOriginValidator
 {
     private readonly string machineName;

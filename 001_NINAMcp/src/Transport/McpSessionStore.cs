@@ -32,7 +32,7 @@ public sealed class McpSession
     internal void Touch(DateTimeOffset now) => Interlocked.Exchange(ref lastSeenTicks, now.UtcTicks);
 }
 
-/// <summary>The sessions held by this server process (rule R7), bounded and idle-evicted.</summary>
+/// <summary>The sessions held by this server process, bounded and idle-evicted.</summary>
 public sealed class McpSessionStore
 {
     /// <summary>The hard cap on live sessions. Localhost-only does not bound memory.</summary>
