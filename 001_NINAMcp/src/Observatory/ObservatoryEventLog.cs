@@ -4,7 +4,7 @@ namespace NINA.Mcp.Observatory;
 
 /// <summary>
 /// The one place an observatory event is recorded: a bounded, cursor-readable buffer that the Observatory
-/// export, <c>watch_observatory</c> and the other agent tools share, each remembering their own position
+/// export, <c>get_events</c> and the other agent tools share, each remembering their own position
 /// instead of owning a buffer apiece.
 /// </summary>
 /// <remarks>

@@ -1,6 +1,6 @@
 namespace NINA.Mcp.Tools;
 
-/// <summary>Darkness threshold used by <see cref="ImagingWindow"/>.</summary>
+/// <summary>Darkness threshold used by <see cref="NightPlanner"/>.</summary>
 internal enum Darkness
 {
     /// <summary>NINA's "Dark" twilight band: the sun at least 18 degrees below the horizon.</summary>

@@ -7,7 +7,7 @@ internal enum SequenceGuard
     None,
 
     /// <summary>
-    /// Refused while a sequence runs unless <c>allowInterrupt</c> is true. The running sequence
+    /// Refused while a sequence runs unless <c>force</c> is true. The running sequence
     /// also owns the whole rig, so an interrupting command normally brings its own operation
     /// conflict (capture busy, focuser halting).
     /// </summary>
@@ -15,7 +15,7 @@ internal enum SequenceGuard
 
     /// <summary>
     /// Always refused while a sequence runs; the client must stop the sequence first.
-    /// Connection changes and new hardware commands have no <c>allowInterrupt</c>: an operation
+    /// Connection changes and new hardware commands have no <c>force</c>: an operation
     /// that claims a free resource would simply start fighting the sequencer for that device.
     /// </summary>
     Strict,

@@ -8,7 +8,7 @@ namespace NINA.Mcp.Tools.Catalog;
 // job and abort the exposure (the stop_all mechanics), then stop guiding, park, close the dome
 // shutter, close the flat panel's dust cover and optionally warm the camera, every step skipping
 // a device that is not connected. The dome is only closed when the telescope is parked; with no
-// mount connected it is only closed when the caller explicitly allows it. Like emergency_stop it
+// mount connected it is only closed when the caller explicitly allows it. Like stop_all it
 // is not refused while a sequence runs and not blocked by other jobs, but it is fenced: until the
 // camera warming step no other job can start on the devices it uses. Moves the telescope and the
 // dome.
