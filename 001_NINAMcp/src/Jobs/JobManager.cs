@@ -24,7 +24,7 @@ public sealed class JobManager : IJobManager, IDisposable
     /// </summary>
     private static readonly TimeSpan MaxWait = TimeSpan.FromDays(1);
 
-    private readonly System.TimeProvider timeProvider;
+    private readonly TimeProvider timeProvider;
     private readonly ILogger logger;
     /// <summary>
     /// Guarded by gate and never cleared, so once set, every later Register, Reserve and Fence
@@ -196,7 +196,7 @@ public sealed class JobManager : IJobManager, IDisposable
                 this.logger.LogWarning(
                     "MCP job {Id} ({Description}) abandoned; its work is still running",
                     entry.Id,
-                    LogText.Compact(entry.Description, 300));
+                    LogText.Compact(entry.Description, LogText.MaxTextLength));
             }
         }
 
@@ -296,7 +296,7 @@ public sealed class JobManager : IJobManager, IDisposable
             failure,
             "Stopping MCP job {Id} ({Description}) failed",
             entry.Id,
-            LogText.Compact(entry.Description, 300));
+            LogText.Compact(entry.Description, LogText.MaxTextLength));
 
         // Cancel gathers each throwing callback into one AggregateException; e.g. two faults give
         // "job-0a1b2c (Focus): first; second".
@@ -384,7 +384,7 @@ public sealed class JobManager : IJobManager, IDisposable
             "MCP job {Id} ({Kind}) started: {Description}",
             entry.Id,
             entry.Kind,
-            LogText.Compact(entry.Description, 300));
+            LogText.Compact(entry.Description, LogText.MaxTextLength));
 
         // Start returns at once; even the synchronous part of work runs on the thread pool, not on
         // the caller.
@@ -428,7 +428,7 @@ public sealed class JobManager : IJobManager, IDisposable
                 exception,
                 "MCP job {Id} ({Description}) failed",
                 entry.Id,
-                LogText.Compact(entry.Description, 300));
+                LogText.Compact(entry.Description, LogText.MaxTextLength));
             state = JobState.Failed;
             outcome = JobOutcome.Fail(exception.Message);
         }
@@ -444,16 +444,16 @@ public sealed class JobManager : IJobManager, IDisposable
                 entry.Kind,
                 state,
                 (finishedAt - entry.StartedAt).TotalSeconds,
-                LogText.Compact(outcome.Message, 300));
+                LogText.Compact(outcome.Message, LogText.MaxTextLength));
         }
         else
         {
             this.logger.LogInformation(
                 "Abandoned MCP job {Id} ({Description}) ended late: {State}, {Message}",
                 entry.Id,
-                LogText.Compact(entry.Description, 300),
+                LogText.Compact(entry.Description, LogText.MaxTextLength),
                 state,
-                LogText.Compact(outcome.Message, 300));
+                LogText.Compact(outcome.Message, LogText.MaxTextLength));
         }
 
         // Disposed only after Finish; a later cancel hits ObjectDisposedException, which

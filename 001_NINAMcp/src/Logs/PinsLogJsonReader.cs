@@ -25,7 +25,7 @@ public sealed record PinsLogQuery(
     PinsLogLevel MinLevel = PinsLogLevel.Info,
     string? Contains = null,
     DateTime? Since = null,
-    long MaxScanBytes = 32 * 1024 * 1024);
+    long MaxScanBytes = PinsLogReader.DefaultMaxScanBytes);
 
 /// <summary>Result of reading matching entries from the tail of the Pins JSON log.</summary>
 public sealed record PinsLogReadResult(

@@ -49,7 +49,7 @@ internal abstract class ObservatoryTool : McpTool
     protected virtual bool StartsJob => false;
 
     /// <summary>Default seconds to wait for a job before reporting it running.</summary>
-    protected virtual double DefaultWaitSeconds => 30;
+    protected virtual double DefaultWaitSeconds => JobPayload.DefaultStartWaitSeconds;
 
     protected IPinsObservatory Observatory { get; }
 

@@ -82,7 +82,7 @@ internal sealed class ToolSchema
     /// before returning its running state instead of the outcome.
     /// </summary>
     public ToolSchema WaitSeconds(double defaultSeconds, string description)
-        => this.Number(ObservatoryTool.WaitArgument, description, 0, 55,
+        => this.Number(ObservatoryTool.WaitArgument, description, 0, JobPayload.MaxWaitSeconds,
             defaultValue: defaultSeconds);
 
     /// <summary>The JSON Schema object sent to clients.</summary>

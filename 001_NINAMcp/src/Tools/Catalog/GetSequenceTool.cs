@@ -32,7 +32,7 @@ internal sealed class GetSequenceTool : ObservatoryTool
         var depth = arguments.GetInt("max_depth") ?? 4;
         // The meridian flip check always reads 10 levels, so targets below max_depth are still
         // checked. This is a separate read from the returned tree.
-        var meridianFlipNote = SequenceChecks.MeridianFlipNote(Observatory.GetSequence(10));
+        var meridianFlipNote = SequenceChecks.MeridianFlipNote(Observatory.GetSequence(SequenceChecks.Depth));
         var sequence = Observatory.GetSequence(depth);
         // notes is null, not an empty array, when no target is flagged.
         var notes = meridianFlipNote is null ? null : new[] { meridianFlipNote };

@@ -61,7 +61,7 @@ internal sealed class ReadLogTool(IPinsObservatory observatory) : ObservatoryToo
             minLevel,
             string.IsNullOrEmpty(contains) ? null : contains,
             sinceMinutes is null ? null : DateTime.Now - TimeSpan.FromMinutes(sinceMinutes.Value),
-            MaxScanBytes: 0x2000000);
+            MaxScanBytes: PinsLogReader.DefaultMaxScanBytes);
         var segmentsRead = new List<string>();
 
         // Acquired before the try so the finally only releases a slot that was actually taken. A

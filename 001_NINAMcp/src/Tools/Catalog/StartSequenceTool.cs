@@ -49,7 +49,7 @@ internal sealed class StartSequenceTool : ObservatoryTool
     /// Seconds to wait for the job before returning. If preparation takes longer, it carries on as
     /// a background job.
     /// </summary>
-    protected override double DefaultWaitSeconds => 55;
+    protected override double DefaultWaitSeconds => JobPayload.MaxWaitSeconds;
 
     protected override void DefineArguments(ToolSchema arguments) => arguments.Boolean(
         "skip_validation",
@@ -93,7 +93,7 @@ internal sealed class StartSequenceTool : ObservatoryTool
         {
             // The flip note is taken from the sequence before the start and is appended only if
             // the start succeeds.
-            string? note = SequenceChecks.MeridianFlipNote(Observatory.GetSequence(10));
+            string? note = SequenceChecks.MeridianFlipNote(Observatory.GetSequence(SequenceChecks.Depth));
             return await RunJobAsync(
                     arguments,
                     context,
