@@ -88,7 +88,7 @@ public static class PinsLogFiles
         // "nina.1234-".
         var discriminator = start >= 0 ? name[(start + 1)..counter] : string.Empty;
 
-        return discriminator.Length > 0 && discriminator.All(char.IsAsciiDigit) is true
+        return discriminator.Length > 0 && discriminator.All(char.IsAsciiDigit)
             ? name[..(counter + 1)]
             : null;
     }
@@ -101,10 +101,10 @@ public static class PinsLogFiles
         }
 
         var name = Path.GetFileName(openFileName);
-        var pid = name.IndexOf(marker, StringComparison.Ordinal);
+        var markerIndex = name.IndexOf(marker, StringComparison.Ordinal);
 
         // Without the marker, the whole file name becomes the prefix, so only names beginning with
         // that full name count as the current run.
-        return pid < 0 ? name : name[..(pid + marker.Length)];
+        return markerIndex < 0 ? name : name[..(markerIndex + marker.Length)];
     }
 }

@@ -167,7 +167,7 @@ namespace NINA.Mcp.Logs
 
             string? source = null;
             string? member = null;
-            int? line0 = null;
+            int? sourceLine = null;
             string text;
             // The source/member/line form is used only when a fifth field exists and is a plain
             // unsigned integer; NumberStyles.None allows no sign or spaces.
@@ -175,7 +175,7 @@ namespace NINA.Mcp.Logs
             {
                 source = parts[2];
                 member = parts[3];
-                line0 = lineNumber;
+                sourceLine = lineNumber;
                 // Five fields with a valid line number give an empty message.
                 text = parts.Length == 6 ? parts[5] : string.Empty;
             }
@@ -187,7 +187,7 @@ namespace NINA.Mcp.Logs
 
             // Time keeps the text as written. The collector fills Detail from the continuation
             // lines.
-            entry = new PinsLogEntry(parts[0], level, source, member, line0, Truncate(text, MaxMessageLength), null)
+            entry = new PinsLogEntry(parts[0], level, source, member, sourceLine, Truncate(text, MaxMessageLength), null)
             {
                 ParsedTime = time,
             };

@@ -94,15 +94,15 @@ public sealed class ObservatoryEventLog
         ArgumentException.ThrowIfNullOrEmpty(kind);
         ArgumentNullException.ThrowIfNull(message);
 
-        ObservatoryEvent event_;
+        ObservatoryEvent recorded;
         TaskCompletionSource signal;
         lock (gate)
         {
             // Ids are assigned under the lock, so list order is id order; Read, Recent and DropOne
             // all rely on that.
             lastId++;
-            event_ = new ObservatoryEvent(lastId, timeProvider.GetLocalNow(), kind, severity, message, data);
-            events.Add(event_);
+            recorded = new ObservatoryEvent(lastId, timeProvider.GetLocalNow(), kind, severity, message, data);
+            events.Add(recorded);
             while (events.Count > Capacity)
             {
                 DropOne();
@@ -116,7 +116,7 @@ public sealed class ObservatoryEventLog
         // Completed after the lock is released. The signal runs continuations asynchronously, so a
         // woken waiter never runs inside Publish.
         signal.TrySetResult();
-        return event_;
+        return recorded;
     }
 
     /// <param name="runId">

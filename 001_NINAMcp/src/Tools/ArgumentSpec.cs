@@ -8,11 +8,11 @@ namespace NINA.Mcp.Tools;
 /// One declared tool argument: its JSON schema and the validation of a supplied value.
 /// </summary>
 internal sealed class ArgumentSpec {
-    public ArgumentSpec(string name, ArgumentType type, string description, bool @required) {
+    public ArgumentSpec(string name, ArgumentType type, string description, bool required) {
         Name = name;
         Type = type;
         Description = description;
-        Required = @required;
+        Required = required;
     }
 
     public IReadOnlyList<string> Values { get; init; } = Array.Empty<string>();

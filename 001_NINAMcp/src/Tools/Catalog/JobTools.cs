@@ -61,7 +61,7 @@ internal sealed class ListJobsTool(IPinsObservatory observatory) : ObservatoryTo
         var all = context.Jobs.List();
         return Task.FromResult(ToolCallResult.Json(new
         {
-            count = all.Count(job => job.State == NINA.Mcp.Jobs.JobState.Running),
+            count = all.Count(job => job.State == JobState.Running),
             jobs = all.Select(JobPayload.Describe).ToList(),
         }));
     }

@@ -27,7 +27,7 @@ internal sealed class MoveRotatorTool(IPinsObservatory observatory) : Observator
         "background job holding the rotator; refused while a capture, plate solve, centering or autofocus job " +
         "runs, because rotating smears an exposure. get_status shows the current position.";
 
-    public override ToolAnnotations? Annotations => ToolAnnotations.Hardware;
+    public override ToolAnnotations Annotations => ToolAnnotations.Hardware;
 
     protected override bool StartsJob => true;
 
@@ -35,7 +35,7 @@ internal sealed class MoveRotatorTool(IPinsObservatory observatory) : Observator
         // The maximum is exclusive because 0 and 360 are the same angle, so 359.99 passes and 360
         // is rejected.
         arguments.Number("position", "Target position angle in degrees (0 <= position < 360).",
-            minimum: 0, maximum: 360, @required: true, exclusiveMaximum: true);
+            minimum: 0, maximum: 360, required: true, exclusiveMaximum: true);
         arguments.Boolean("mechanical", "Move to the mechanical position instead of the sky position angle. Default false.", false);
     }
 

@@ -38,7 +38,7 @@ internal sealed class SaveSequenceTool : ObservatoryTool
     {
         arguments.String(
             "name",
-            $"File name without extension, e.g. \"M42 Ha-OIII 2026-10-11\".",
+            "File name without extension, e.g. \"M42 Ha-OIII 2026-10-11\".",
             required: true,
             maxLength: MaxNameLength + 5);
         arguments.Boolean(

@@ -67,9 +67,9 @@ internal sealed class SecureObservatoryTool : ObservatoryTool
         var closeDomeWithoutMount = arguments.GetBool("close_dome_without_mount") ?? false;
         var closeCover = arguments.GetBool("close_cover") ?? true;
         var warmCamera = arguments.GetBool("warm_camera") ?? false;
-        // by is how long this call waits for the job before returning its current state, read the
+        // wait is how long this call waits for the job before returning its current state, read the
         // same way as the other job tools.
-        var by = JobPayload.ReadWait(arguments, DefaultWaitSeconds);
+        var wait = JobPayload.ReadWait(arguments, DefaultWaitSeconds);
 
         JobInfo job;
         lock (startGate)
@@ -130,7 +130,7 @@ internal sealed class SecureObservatoryTool : ObservatoryTool
 
         // If WaitAsync returns null, the JobInfo from the start or from the running-job lookup is
         // returned instead.
-        return JobPayload.Result(await context.Jobs.WaitAsync(job.Id, by, cancellationToken).ConfigureAwait(false) ?? job);
+        return JobPayload.Result(await context.Jobs.WaitAsync(job.Id, wait, cancellationToken).ConfigureAwait(false) ?? job);
     }
 
     // A step for the outcome list.
