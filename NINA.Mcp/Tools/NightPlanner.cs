@@ -145,7 +145,7 @@ internal static class NightPlanner
             DecDegrees = Round(target.DecDegrees, 4),
             Now = new { Altitude = Round(target.AltitudeNow, 1), Azimuth = Round(target.AzimuthNow, 1), AboveMinAltitude = target.AltitudeNow > minAltitude },
             Peak = count == 0 ? null : new { Time = Format(times[peak]), Altitude = Round(target.Altitude[peak], 1), Azimuth = Round(target.Azimuth[peak], 1), Dark = dark[peak], MoonSeparation = Round(target.MoonSeparation[peak], 1) },
-            Lowest = count == 0 ? null : (double?)Round(target.Altitude[min], 1),
+            Lowest = count == 0 ? null : Round(target.Altitude[min], 1),
             AboveMinAltitude = Format(crossesAt),
             SetsBelowMinAltitude = Format(set),
             ObservableHours = Round(Hours(observable, stepHours), 2),

@@ -1,6 +1,6 @@
 namespace NINA.Mcp.Logs;
 
-/// <summary>One record from the Pins JSON companion log.</summary>
+/// <summary>One record from the Pins log.</summary>
 public sealed record PinsLogEntry(
     string Time,
     PinsLogLevel Level,
@@ -14,7 +14,7 @@ public sealed record PinsLogEntry(
     public DateTime? ParsedTime { get; init; }
 }
 
-/// <summary>Query parameters for the Pins JSON companion log.</summary>
+/// <summary>Query parameters for the Pins log.</summary>
 /// <param name="MaxEntries">Number of most recent matching entries to return.</param>
 /// <param name="MinLevel">Minimum severity to return.</param>
 /// <param name="Contains">Substring to match against the entries.</param>
@@ -27,7 +27,7 @@ public sealed record PinsLogQuery(
     DateTime? Since = null,
     long MaxScanBytes = PinsLogReader.DefaultMaxScanBytes);
 
-/// <summary>Result of reading matching entries from the tail of the Pins JSON log.</summary>
+/// <summary>Result of reading matching entries from the tail of the Pins log.</summary>
 public sealed record PinsLogReadResult(
     IReadOnlyList<PinsLogEntry> Entries,
     bool ReachedStart,
