@@ -16,11 +16,3 @@ namespace NINA.Equipment.Equipment.MyGuider
         public object? MGen { get; set; }
     }
 }
-
-namespace NINA.ViewModel
-{
-    /// <summary>The views import this namespace; they use nothing from it.</summary>
-    internal static class NamespaceMarker
-    {
-    }
-}

@@ -12,7 +12,7 @@ namespace NINA.View.Equipment.Guider
         {
             // Visible only for an MGENGuider whose MGen is the MGEN2 type; null or anything else
             // collapses.
-            if (value is MGENGuider m && m.MGen is NINA.MGEN2.MGEN)
+            if (value is MGENGuider guider && guider.MGen is NINA.MGEN2.MGEN)
             {
                 return System.Windows.Visibility.Visible;
             }
