@@ -1,7 +1,5 @@
 using System;
-using System.Buffers;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using NINA.GuideEngine.Core;
 
 namespace NINA.GuideEngine.Algorithms;

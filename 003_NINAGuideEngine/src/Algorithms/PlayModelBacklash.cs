@@ -1,5 +1,4 @@
 using System;
-using System.Buffers;
 using System.Collections.Generic;
 using System.Linq;
 using NINA.GuideEngine.Calibration;
@@ -92,7 +91,7 @@ public sealed class PlayModelBacklash : IBacklashCompensation
     private double yRatePxPerMs = double.NaN;
 
     /// <summary>Quantile of the posterior compensation applied to each pulse.</summary>
-    public double Caution { get; init; } = 0.3;
+    public double Caution { get; init; } = CautionQuantile;
 
     /// <summary>Whether this model may hold moves. Disabling keeps learning.</summary>
     public bool GateEnabled { get; set; } = true;
@@ -172,15 +171,15 @@ public sealed class PlayModelBacklash : IBacklashCompensation
     {
         get
         {
-            var pm = Posterior();
+            var posterior = Posterior();
             // south holds the slack a North move must take up, non-zero once the gear has pushed
             // south.
-            var south = stateKnown ? Mean(pm, h => h.Slack(GuideDirection.North)) : double.NaN;
-            var north = stateKnown ? Mean(pm, h => h.Slack(GuideDirection.South)) : double.NaN;
-            var width = Mean(pm, h => h.SizeMs);
+            var south = stateKnown ? Mean(posterior, h => h.Slack(GuideDirection.North)) : double.NaN;
+            var north = stateKnown ? Mean(posterior, h => h.Slack(GuideDirection.South)) : double.NaN;
+            var width = Mean(posterior, h => h.SizeMs);
             GuideDirection? engaged = null;
             if (stateKnown && lastDirection is { } d
-                && Mean(pm, h => h.Slack(d)) < Math.Max(GateMinSlackMs, 0.05 * width))
+                && Mean(posterior, h => h.Slack(d)) < Math.Max(GateMinSlackMs, 0.05 * width))
             {
                 engaged = d;
             }
@@ -188,7 +187,7 @@ public sealed class PlayModelBacklash : IBacklashCompensation
             var probabilityByShape = new Dictionary<string, double>();
             for (int k = 0; k < hypotheses.Length; k++)
             {
-                probabilityByShape[hypotheses[k].Shape] = probabilityByShape.GetValueOrDefault(hypotheses[k].Shape) + pm[k];
+                probabilityByShape[hypotheses[k].Shape] = probabilityByShape.GetValueOrDefault(hypotheses[k].Shape) + posterior[k];
             }
             // The no-play hypothesis always exists, so the dictionary is never empty.
             var shape = probabilityByShape.MaxBy(kv => kv.Value).Key;
@@ -611,8 +610,8 @@ public sealed class PlayModelBacklash : IBacklashCompensation
         var observedMs = w.Points.Select(p => sign * (w.StartOffset - p.Offset) / yRatePxPerMs).ToArray();
         var (measurement, wander) = gate.NoiseComponents;
         measurement = measurement > 0 ? measurement : 0.01;
-        // 0.0009 is WanderPxPerFrame squared (0.03²), so this acts as a variance floor.
-        wander = Math.Max(wander, 0.0009);
+        // WanderPxPerFrame squared acts as a variance floor.
+        wander = Math.Max(wander, WanderPxPerFrame * WanderPxPerFrame);
         double toMs = 1 / (yRatePxPerMs * yRatePxPerMs);
         var covariance = new double[count, count];
         for (int j = 0; j < count; j++)

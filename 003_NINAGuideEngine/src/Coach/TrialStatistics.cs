@@ -35,12 +35,12 @@ public sealed record TrialStatistics(
         var rmsDec = Math.Sqrt(samples.Sum(s => (s.DecPx - meanDec) * (s.DecPx - meanDec)) / n);
         var peak = samples.Max(s => Math.Sqrt(s.RaPx * s.RaPx + s.DecPx * s.DecPx));
 
-        var reversals = 0;
+        var sameSignPairs = 0;
         for (var i = 1; i < n; i++)
         {
             // Counts same-sign pairs; a pair with a zero error counts toward oscillation. For
             // +1,+2,-1,-2 this counts 2 of 3 pairs, giving an index of 0.33.
-            if (samples[i].RaPx * samples[i - 1].RaPx > 0) reversals++;
+            if (samples[i].RaPx * samples[i - 1].RaPx > 0) sameSignPairs++;
         }
 
         // An SNR of zero or below counts as unreported.
@@ -54,7 +54,7 @@ public sealed record TrialStatistics(
             RmsDecArcsec: rmsDec * scale,
             RmsTotalArcsec: Math.Sqrt(rmsRa * rmsRa + rmsDec * rmsDec) * scale,
             PeakArcsec: peak * scale,
-            OscillationIndex: 1.0 - (double)reversals / (n - 1),
+            OscillationIndex: 1.0 - (double)sameSignPairs / (n - 1),
             SnrAvg: snrs.Count > 0 ? snrs.Average() : null,
             RhoRa: rhoRa,
             RhoDec: rhoDec,
