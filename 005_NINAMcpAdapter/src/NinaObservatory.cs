@@ -179,7 +179,7 @@ public sealed partial class NinaObservatory : IPinsObservatory
         }
         catch (Exception ex)
         {
-            Logger.Error("MCP: connecting the " + Describe(kind) + " failed", ex, "ConnectAsync", "/__w/pins/pins/source/NINA.Mcp.Adapter/NinaObservatory.cs", 148);
+            Logger.Error("MCP: connecting the " + Describe(kind) + " failed", ex);
             return OperationResult.Fail("Connecting the " + Describe(kind) + " failed: " + ex.Message);
         }
     }
@@ -235,7 +235,7 @@ public sealed partial class NinaObservatory : IPinsObservatory
         }
         catch (Exception ex)
         {
-            Logger.Error("MCP: disconnecting the " + Describe(kind) + " failed", ex, "DisconnectAsync", "/__w/pins/pins/source/NINA.Mcp.Adapter/NinaObservatory.cs", 207);
+            Logger.Error("MCP: disconnecting the " + Describe(kind) + " failed", ex);
             return OperationResult.Fail("Disconnecting the " + Describe(kind) + " failed: " + ex.Message);
         }
     }
@@ -391,7 +391,7 @@ public sealed partial class NinaObservatory : IPinsObservatory
         }
         catch (Exception ex)
         {
-            Logger.Error("MCP: slew failed", ex, "SlewAsync", "/__w/pins/pins/source/NINA.Mcp.Adapter/NinaObservatory.Equipment.cs", 77);
+            Logger.Error("MCP: slew failed", ex);
             return OperationResult.Fail("Slew failed: " + ex.Message + GuidingNotRestarted(stoppedGuiding));
         }
     }
@@ -433,7 +433,7 @@ public sealed partial class NinaObservatory : IPinsObservatory
         }
         catch (Exception ex)
         {
-            Logger.Error("MCP: park failed", ex, "ParkAsync", "/__w/pins/pins/source/NINA.Mcp.Adapter/NinaObservatory.Equipment.cs", 112);
+            Logger.Error("MCP: park failed", ex);
             return OperationResult.Fail("Park failed: " + ex.Message);
         }
     }
@@ -464,7 +464,7 @@ public sealed partial class NinaObservatory : IPinsObservatory
         }
         catch (Exception ex)
         {
-            Logger.Error("MCP: unpark failed", ex, "UnparkAsync", "/__w/pins/pins/source/NINA.Mcp.Adapter/NinaObservatory.Equipment.cs", 139);
+            Logger.Error("MCP: unpark failed", ex);
             return OperationResult.Fail("Unpark failed: " + ex.Message);
         }
     }

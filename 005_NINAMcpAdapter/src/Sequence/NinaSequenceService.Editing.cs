@@ -63,7 +63,7 @@ public sealed partial class NinaSequenceService {
             // Once queued, the load is not cancelled midway, so cancellation never leaves a
             // half-replaced sequence.
             string description = await Task.Run(() => NinaSequenceService.RunOnDispatcher(() => this.LoadFromFile(access, file, title)), CancellationToken.None).ConfigureAwait(continueOnCapturedContext: false);
-            Logger.Info("MCP: loaded sequence " + file, "LoadSequenceAsync");
+            Logger.Info("MCP: loaded sequence " + file);
             return OperationResult.Ok(description);
         } catch (OperationCanceledException) {
             return OperationResult.Fail("Loading was cancelled; the current sequence is unchanged.");
@@ -247,7 +247,7 @@ public sealed partial class NinaSequenceService {
             // This runs only after the file is in place, so a failed save leaves the changed
             // indicator set.
             NinaSequenceService.RunOnDispatcher(delegate { access.ViewModel.ClearHasChanged(); });
-            Logger.Info("MCP: saved the advanced sequence to " + file, "SaveSequenceAsync");
+            Logger.Info("MCP: saved the advanced sequence to " + file);
             return OperationResult.Ok($"{((exists) ? "Overwrote" : "Saved")} the sequence as '{baseName}' ({file}). Load it later with " + $"load_sequence name='{baseName}'.");
         } catch (OperationCanceledException) {
             return OperationResult.Fail("Saving was cancelled; nothing was written.");
@@ -338,7 +338,7 @@ public sealed partial class NinaSequenceService {
         try {
             return ItemUtility.LookForTargetsDownwards((ISequenceContainer)root)?.Count ?? 0;
         } catch (Exception ex) {
-            Logger.Debug("MCP: counting targets failed: " + ex.Message, "CountTargets");
+            Logger.Debug("MCP: counting targets failed: " + ex.Message);
             return 0;
         }
     }
@@ -380,7 +380,7 @@ public sealed partial class NinaSequenceService {
         this.sequenceMediator.AddAdvancedTarget(deepSkyObjectContainer);
 
         ((IValidatable)deepSkyObjectContainer).Validate();
-        Logger.Info($"MCP: added target '{request.Name}' from template '{((ISequenceEntity)source).Name}'", "AddTargetFromTemplate");
+        Logger.Info($"MCP: added target '{request.Name}' from template '{((ISequenceEntity)source).Name}'");
         // Invariant culture prints 5.5 as "5.5", never "5,5". At most five decimals are shown,
         // e.g. 5.123456 becomes "5.12346".
         string raHours = request.RaHours.ToString("0.#####", CultureInfo.InvariantCulture);
@@ -564,7 +564,7 @@ public sealed partial class NinaSequenceService {
         try {
             File.Delete(file);
         } catch (Exception ex) {
-            Logger.Warning("MCP: could not delete temporary file " + file + ": " + ex.Message, "DeleteQuietly");
+            Logger.Warning("MCP: could not delete temporary file " + file + ": " + ex.Message);
         }
     }
 

@@ -214,7 +214,7 @@ public sealed partial class NinaSequenceService {
         // This runs after all items are added, so the complete container receives the target data.
         NinaSequenceService.ApplyTarget(target_container, request);
         this.sequenceMediator.AddAdvancedTarget(target_container);
-        Logger.Info($"MCP: added target '{request.Name}' built from an exposure plan with {blocks.Count} block(s)", "AddTargetFromPlan");
+        Logger.Info($"MCP: added target '{request.Name}' built from an exposure plan with {blocks.Count} block(s)");
         string rotationNote = string.Empty;
         if (request.SlewAndCenter && request.RotationDegrees.HasValue && !this.IsRotatorAvailable()) {
             rotationNote = " No rotator is configured, so the position angle is stored on the target but not applied.";
@@ -321,7 +321,7 @@ public sealed partial class NinaSequenceService {
             return !string.IsNullOrWhiteSpace(unselectedId) && !string.Equals(unselectedId, NoRotatorId, StringComparison.Ordinal);
         } catch (Exception exception) {
             // A failure here counts as no rotator.
-            Logger.Debug("MCP: reading the rotator state failed: " + exception.Message, "IsRotatorAvailable");
+            Logger.Debug("MCP: reading the rotator state failed: " + exception.Message);
             return false;
         }
     }

@@ -88,13 +88,13 @@ public sealed partial class NinaSequenceService {
                         // "Deep/M31.json", always with forward slashes.
                         result.Add(new SavedSequenceInfo(NinaSequenceService.ToSequenceName(folder, item), Path.GetRelativePath(folder, item).Replace('\\', '/'), new DateTimeOffset(fileInfo.LastWriteTimeUtc, TimeSpan.Zero)));
                     } catch (Exception ex) {
-                        Logger.Warning("MCP: reading sequence file info for " + item + " failed: " + ex.Message, "ListSavedSequences");
+                        Logger.Warning("MCP: reading sequence file info for " + item + " failed: " + ex.Message);
                     }
 
                     // The enumeration stops after 5,000 accepted files, and the sort and the cap
                     // of 500 below only see those.
                     if (result.Count >= NinaSequenceService.MaxScannedSequenceFiles) {
-                        Logger.Warning($"MCP: more than {NinaSequenceService.MaxScannedSequenceFiles} sequence files below {folder}; listing stops there", "ListSavedSequences");
+                        Logger.Warning($"MCP: more than {NinaSequenceService.MaxScannedSequenceFiles} sequence files below {folder}; listing stops there");
                         break;
                     }
                 }
@@ -212,7 +212,7 @@ public sealed partial class NinaSequenceService {
                 details["issues"] = issues;
             }
         } catch (Exception ex) {
-            Logger.Debug("MCP: reading details of " + item.GetType().Name + " failed: " + ex.Message, "AddDetails");
+            Logger.Debug("MCP: reading details of " + item.GetType().Name + " failed: " + ex.Message);
             details["detailsError"] = ex.Message;
         }
     }
@@ -319,7 +319,7 @@ public sealed partial class NinaSequenceService {
             values["summary"] = entity.ToString();
         } catch (Exception ex) {
             values["summary"] = null;
-            Logger.Debug("MCP: summarizing " + entity.GetType().Name + " failed: " + ex.Message, "SummarizeEntity");
+            Logger.Debug("MCP: summarizing " + entity.GetType().Name + " failed: " + ex.Message);
         }
 
         IReadOnlyList<string> issues = NinaSequenceService.SafeIssues(entity);
@@ -388,7 +388,7 @@ public sealed partial class NinaSequenceService {
             // siblings.
             excludedFolders.Add(NinaSequenceService.WithTrailingSeparator(Path.GetFullPath(folder)));
         } catch (Exception ex) {
-            Logger.Debug("MCP: ignoring invalid folder setting '" + folder + "': " + ex.Message, "AddExcludedFolder");
+            Logger.Debug("MCP: ignoring invalid folder setting '" + folder + "': " + ex.Message);
         }
     }
 

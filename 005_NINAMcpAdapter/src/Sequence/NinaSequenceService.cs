@@ -253,7 +253,7 @@ public sealed partial class NinaSequenceService {
             Volatile.Write(ref this.pendingRun, runAtEnd);
             NinaSequenceService.ObserveRun(runAtEnd);
 
-            Logger.Info("MCP: advanced sequence start requested", "StartAsync");
+            Logger.Info("MCP: advanced sequence start requested");
         } catch (OperationCanceledException) {
             return OperationResult.Fail("Start cancelled before it was requested.");
         } catch (Exception ex) {
@@ -296,7 +296,7 @@ public sealed partial class NinaSequenceService {
                 return OperationResult.Ok("The advanced sequence is not running.");
             }
 
-            Logger.Info("MCP: advanced sequence stop requested", "StopSequence");
+            Logger.Info("MCP: advanced sequence stop requested");
             return OperationResult.Ok("Stop requested. The running instruction is cancelled; the sequence ends within a few seconds.");
         } catch (Exception ex) {
             Logger.Error("MCP: stopping the advanced sequence failed", ex);
@@ -333,7 +333,7 @@ public sealed partial class NinaSequenceService {
             // ResetAll changes the live tree, so it runs on the dispatcher.
             NinaSequenceService.RunOnDispatcher(() => ((ISequenceContainer)access.Root).ResetAll());
 
-            Logger.Info("MCP: advanced sequence progress reset", "ResetSequence");
+            Logger.Info("MCP: advanced sequence progress reset");
             return OperationResult.Ok("The progress of all instructions, conditions and triggers was reset.");
         } catch (Exception ex) {
             Logger.Error("MCP: resetting the advanced sequence failed", ex);
@@ -385,7 +385,7 @@ public sealed partial class NinaSequenceService {
                 // cleared elsewhere.
                 if (runTask.IsCompleted || ((sawRunning || pending is null) && !viewRunning)) {
                     _ = Interlocked.CompareExchange(ref this.pendingRun, null, runTask);
-                    Logger.Info("MCP: advanced sequence start stopped", "WaitUntilRunning");
+                    Logger.Info("MCP: advanced sequence start stopped");
                     return OperationResult.Fail(cancelled
                         ? "Start cancelled; the sequence was stopped."
                         : "A stop was requested while the sequence was starting; it was stopped.");
