@@ -112,14 +112,14 @@ public sealed partial class NinaObservatory
         }
 
         var info = guiderMediator.GetInfo();
-        var usesActive = string.Equals(
+        var usesInternalGuider = string.Equals(
             profileService.ActiveProfile.GuiderSettings.GuiderName,
             "InternalGuider", StringComparison.Ordinal);
         // The fallback needs all three conditions: no connected guider, the profile naming exactly
         // "InternalGuider" (ordinal, case-sensitive), and the internal guider implementing T.
-        if (info?.Connected != true && usesActive && internalGuider is T self)
+        if (info?.Connected != true && usesInternalGuider && internalGuider is T fromInternalGuider)
         {
-            guider = self;
+            guider = fromInternalGuider;
             return true;
         }
 

@@ -78,9 +78,9 @@ public sealed partial class NinaObservatory
                     index++;
                 }
 
-                var now_ = coordinates.Transform(latitudeAngle, longitudeAngle, elevation, now.UtcDateTime);
+                var targetNow = coordinates.Transform(latitudeAngle, longitudeAngle, elevation, now.UtcDateTime);
                 targets.Add(new TargetSky(target.Name, target.RaHours, target.DecDegrees,
-                    now_.Altitude.Degree, now_.Azimuth.Degree, track, trackAzimuth,
+                    targetNow.Altitude.Degree, targetNow.Azimuth.Degree, track, trackAzimuth,
                     horizon is null ? [] : trackLimitAltitude, trackMoonSeparation));
             }
 
@@ -89,7 +89,7 @@ public sealed partial class NinaObservatory
             var middle = dusk + (dawn - dusk) / 2;
             var offset = TimeZoneInfo.Local.GetUtcOffset(middle);
             var note = NightWindow.OffsetNote(longitude, offset);
-            var illum = AstroUtil.GetMoonIllumination(middle, observer);
+            var illumination = AstroUtil.GetMoonIllumination(middle, observer);
             var phase = AstroUtil.GetMoonPhase(middle, observer).ToString();
             return new NightSky(
                 true,
@@ -99,7 +99,7 @@ public sealed partial class NinaObservatory
                 timesUtc,
                 sunDegrees,
                 moonDegrees,
-                illum,
+                illumination,
                 phase,
                 targets,
                 note is null ? null : [note]);

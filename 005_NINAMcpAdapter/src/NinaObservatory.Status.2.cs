@@ -184,21 +184,21 @@ public sealed partial class NinaObservatory
 
     private void FillFocuser(Dictionary<string, object?> p)
     {
-        var fo = focuserMediator.GetInfo();
-        p["position"] = fo.Position;
-        p["maxStep"] = fo.MaxStep;
-        p["temperature"] = Number(fo.Temperature);
-        p["isMoving"] = fo.IsMoving;
-        p["isSettling"] = fo.IsSettling;
+        var focuser = focuserMediator.GetInfo();
+        p["position"] = focuser.Position;
+        p["maxStep"] = focuser.MaxStep;
+        p["temperature"] = Number(focuser.Temperature);
+        p["isMoving"] = focuser.IsMoving;
+        p["isSettling"] = focuser.IsSettling;
         // This is null when the focuser has no temperature compensation. It is not false.
-        p["temperatureCompensation"] = fo.TempCompAvailable ? fo.TempComp : null;
+        p["temperatureCompensation"] = focuser.TempCompAvailable ? focuser.TempComp : null;
     }
 
     private void FillFilterWheel(Dictionary<string, object?> p)
     {
-        var fw = filterWheelMediator.GetInfo();
-        var selected = fw.SelectedFilter;
-        p["isMoving"] = fw.IsMoving;
+        var filterWheel = filterWheelMediator.GetInfo();
+        var selected = filterWheel.SelectedFilter;
+        p["isMoving"] = filterWheel.IsMoving;
 
         p["filter"] = selected?.Name;
         // Both filter and position are null when no filter is selected.
@@ -220,11 +220,11 @@ public sealed partial class NinaObservatory
 
     private void FillGuider(Dictionary<string, object?> p)
     {
-        var gd = guiderMediator.GetInfo();
-        var rms = gd.RMSError;
+        var guider = guiderMediator.GetInfo();
+        var rms = guider.RMSError;
         // This is null when the device is not an IGuider.
         p["state"] = (guiderMediator.GetDevice() as NINA.Equipment.Interfaces.IGuider)?.State;
-        p["pixelScaleArcsecPerPixel"] = Number(gd.PixelScale);
+        p["pixelScaleArcsecPerPixel"] = Number(guider.PixelScale);
         // The RMS and peak keys are left out when there is no RMS data.
         if (rms != null)
         {
@@ -238,42 +238,42 @@ public sealed partial class NinaObservatory
 
     private void FillRotator(Dictionary<string, object?> p)
     {
-        var rt = rotatorMediator.GetInfo();
-        p["positionDegrees"] = Number(rt.Position);
-        p["mechanicalPositionDegrees"] = Number(rt.MechanicalPosition);
-        p["isMoving"] = rt.IsMoving;
-        p["synced"] = rt.Synced;
+        var rotator = rotatorMediator.GetInfo();
+        p["positionDegrees"] = Number(rotator.Position);
+        p["mechanicalPositionDegrees"] = Number(rotator.MechanicalPosition);
+        p["isMoving"] = rotator.IsMoving;
+        p["synced"] = rotator.Synced;
     }
 
     private void FillFlatDevice(Dictionary<string, object?> p)
     {
-        var ff = flatDeviceMediator.GetInfo();
+        var flatDevice = flatDeviceMediator.GetInfo();
         // Cover and light keys appear only for supported features. Brightness and its range are
         // always reported.
-        if (ff.SupportsOpenClose)
+        if (flatDevice.SupportsOpenClose)
         {
-            p["coverState"] = ff.CoverState.ToString();
+            p["coverState"] = flatDevice.CoverState.ToString();
         }
 
-        if (ff.SupportsOnOff)
+        if (flatDevice.SupportsOnOff)
         {
-            p["lightOn"] = ff.LightOn;
+            p["lightOn"] = flatDevice.LightOn;
         }
 
-        p["brightness"] = ff.Brightness;
-        p["minBrightness"] = ff.MinBrightness;
-        p["maxBrightness"] = ff.MaxBrightness;
+        p["brightness"] = flatDevice.Brightness;
+        p["minBrightness"] = flatDevice.MinBrightness;
+        p["maxBrightness"] = flatDevice.MaxBrightness;
     }
 
     private void FillDome(Dictionary<string, object?> p)
     {
-        var d = domeMediator.GetInfo();
-        p["shutter"] = d.ShutterStatus.ToString();
-        p["azimuth"] = Number(d.Azimuth);
-        p["altitude"] = Number(d.Altitude);
-        p["slewing"] = d.Slewing;
-        p["atPark"] = d.AtPark;
-        p["atHome"] = d.AtHome;
+        var dome = domeMediator.GetInfo();
+        p["shutter"] = dome.ShutterStatus.ToString();
+        p["azimuth"] = Number(dome.Azimuth);
+        p["altitude"] = Number(dome.Altitude);
+        p["slewing"] = dome.Slewing;
+        p["atPark"] = dome.AtPark;
+        p["atHome"] = dome.AtHome;
         p["followingScope"] = domeMediator.IsFollowingScope;
     }
 
@@ -330,20 +330,20 @@ public sealed partial class NinaObservatory
 
     private void FillWeather(Dictionary<string, object?> p)
     {
-        var w = weatherDataMediator.GetInfo();
-        p["temperature"] = Number(w.Temperature);
-        p["humidity"] = Number(w.Humidity);
-        p["dewPoint"] = Number(w.DewPoint);
-        p["pressure"] = Number(w.Pressure);
-        p["cloudCover"] = Number(w.CloudCover);
-        p["rainRate"] = Number(w.RainRate);
-        p["windSpeed"] = Number(w.WindSpeed);
-        p["windGust"] = Number(w.WindGust);
-        p["windDirection"] = Number(w.WindDirection);
-        p["skyQuality"] = Number(w.SkyQuality);
-        p["skyBrightness"] = Number(w.SkyBrightness);
-        p["skyTemperature"] = Number(w.SkyTemperature);
-        p["starFwhm"] = Number(w.StarFWHM);
+        var weather = weatherDataMediator.GetInfo();
+        p["temperature"] = Number(weather.Temperature);
+        p["humidity"] = Number(weather.Humidity);
+        p["dewPoint"] = Number(weather.DewPoint);
+        p["pressure"] = Number(weather.Pressure);
+        p["cloudCover"] = Number(weather.CloudCover);
+        p["rainRate"] = Number(weather.RainRate);
+        p["windSpeed"] = Number(weather.WindSpeed);
+        p["windGust"] = Number(weather.WindGust);
+        p["windDirection"] = Number(weather.WindDirection);
+        p["skyQuality"] = Number(weather.SkyQuality);
+        p["skyBrightness"] = Number(weather.SkyBrightness);
+        p["skyTemperature"] = Number(weather.SkyTemperature);
+        p["starFwhm"] = Number(weather.StarFWHM);
     }
 
     // --- what happened ------------------------------------------------------------------------

@@ -98,9 +98,9 @@ public sealed partial class NinaSequenceService {
         }
 
         try {
-            SequencerAccess? access = this.TryGetAccess(out string error2);
+            SequencerAccess? access = this.TryGetAccess(out string accessError);
             if (access == null) {
-                return OperationResult.Fail(error2);
+                return OperationResult.Fail(accessError);
             }
 
             // Only a pending start is refused. A running sequence can still receive targets, which
@@ -146,15 +146,15 @@ public sealed partial class NinaSequenceService {
             }
 
             // Only the target area is emptied; the start and end areas are left alone.
-            ISequenceContainer? target_area = NinaSequenceService.FindTargetArea(access.Root);
-            if (target_area == null) {
+            ISequenceContainer? targetArea = NinaSequenceService.FindTargetArea(access.Root);
+            if (targetArea == null) {
                 return OperationResult.Fail("The loaded sequence has no target area.");
             }
 
             cancellationToken.ThrowIfCancellationRequested();
 
             // Detaching changes the sequencer's collections, so it runs on the dispatcher thread.
-            int removed = await Task.Run(() => NinaSequenceService.RunOnDispatcher(() => NinaSequenceService.ClearContainerItems(target_area)), CancellationToken.None).ConfigureAwait(continueOnCapturedContext: false);
+            int removed = await Task.Run(() => NinaSequenceService.RunOnDispatcher(() => NinaSequenceService.ClearContainerItems(targetArea)), CancellationToken.None).ConfigureAwait(continueOnCapturedContext: false);
             Logger.Info($"MCP: removed {removed} entries from the target area");
             if (removed == 0) {
                 return OperationResult.Ok("The target area was already empty.");
@@ -352,10 +352,10 @@ public sealed partial class NinaSequenceService {
     /// </remarks>
     private OperationResult AddTargetFromTemplate(TargetRequest request) {
         IReadOnlyList<IDeepSkyObjectContainer> templates = this.GetTemplates();
-        string wanted_name = request.TemplateName.Trim();
+        string wantedName = request.TemplateName.Trim();
         // The exact name is tried first, then a case-insensitive match. "m31 lrgb" finds "M31
         // LRGB", but an exact spelling wins when both exist.
-        IDeepSkyObjectContainer source = templates.FirstOrDefault((IDeepSkyObjectContainer t) => string.Equals(((ISequenceEntity)t).Name, wanted_name, StringComparison.Ordinal)) ?? templates.FirstOrDefault((IDeepSkyObjectContainer t) => string.Equals(((ISequenceEntity)t).Name, wanted_name, StringComparison.OrdinalIgnoreCase));
+        IDeepSkyObjectContainer source = templates.FirstOrDefault((IDeepSkyObjectContainer t) => string.Equals(((ISequenceEntity)t).Name, wantedName, StringComparison.Ordinal)) ?? templates.FirstOrDefault((IDeepSkyObjectContainer t) => string.Equals(((ISequenceEntity)t).Name, wantedName, StringComparison.OrdinalIgnoreCase));
         if (source == null) {
             // Each spelling is listed once, even when several templates share it.
             string available = ((templates.Count == 0) ? "There are no target templates." : ("Available templates: " + string.Join(", ", (from t in templates select "'" + ((ISequenceEntity)t).Name + "'").Distinct()) + "."));
@@ -370,8 +370,8 @@ public sealed partial class NinaSequenceService {
         ((ISequenceContainer)deepSkyObjectContainer).ResetAll();
 
         // The clone still carries the template's exposure data; a new target starts without it.
-        if (deepSkyObjectContainer is DeepSkyObjectContainer deepSkyObjectContainer2) {
-            ((ICollection<ExposureInfo>)deepSkyObjectContainer2.ExposureInfoList).Clear();
+        if (deepSkyObjectContainer is DeepSkyObjectContainer dsoContainer) {
+            ((ICollection<ExposureInfo>)dsoContainer.ExposureInfoList).Clear();
         }
 
         // The request's name, coordinates and position angle override the values the template
@@ -431,15 +431,15 @@ public sealed partial class NinaSequenceService {
     /// removed entries.
     /// </summary>
     private static int ClearContainerItems(ISequenceContainer container) {
-        int num = 0;
+        int removed = 0;
         // Iterates over a snapshot because Detach takes the item out of the container's
         // collection. Every direct child is counted, not only targets.
         foreach (ISequenceItem item in container.GetItemsSnapshot()) {
             ((IDroppable)item).Detach();
-            num++;
+            removed++;
         }
 
-        return num;
+        return removed;
     }
 
     private static string SerializeForSave(SequencerAccess access, string baseName) {
@@ -487,9 +487,9 @@ public sealed partial class NinaSequenceService {
         SavedSequenceInfo match = this.ListSavedSequences().FirstOrDefault((SavedSequenceInfo info) => string.Equals(info.Name, requested, StringComparison.OrdinalIgnoreCase));
         if (match != null) {
             // The listed file name is checked against the folder again before it is used.
-            string candidate2 = Path.GetFullPath(Path.Combine(folder, match.FileName));
-            if (NinaSequenceService.IsInsideFolder(folder, candidate2) && File.Exists(candidate2)) {
-                return candidate2;
+            string listedFile = Path.GetFullPath(Path.Combine(folder, match.FileName));
+            if (NinaSequenceService.IsInsideFolder(folder, listedFile) && File.Exists(listedFile)) {
+                return listedFile;
             }
         }
 
@@ -572,15 +572,15 @@ public sealed partial class NinaSequenceService {
     private static string FormatIssueHint(ISequenceContainer container) {
         // This validates the container's conditions, triggers and items now. With no issues it
         // returns an empty string, which appends nothing.
-        IReadOnlyList<string> readOnlyList = NinaSequenceService.CollectValidationIssues(container);
-        if (readOnlyList.Count == 0) {
+        IReadOnlyList<string> issues = NinaSequenceService.CollectValidationIssues(container);
+        if (issues.Count == 0) {
             return string.Empty;
         }
 
-        string joined = string.Join("; ", readOnlyList.Take(8));
+        string joined = string.Join("; ", issues.Take(8));
         // Capped at 8. For example, 11 issues show 8 followed by "; and 3 more".
-        if (readOnlyList.Count > 8) {
-            joined += $"; and {readOnlyList.Count - 8} more";
+        if (issues.Count > 8) {
+            joined += $"; and {issues.Count - 8} more";
         }
 
         return " Current validation issues (fix before starting, e.g. connect equipment): " + joined + ".";

@@ -127,26 +127,26 @@ public sealed partial class NinaSequenceService {
 
         // Filter names are validated against the profile's configured filters before the tree is
         // touched, so a typo fails without side effects.
-        string[] resolved_filters = new string[blocks.Count];
+        string[] resolvedFilters = new string[blocks.Count];
         for (int block = 0; block < blocks.Count; block++) {
-            string requested_filter = blocks[block].Filter;
-            if (!string.IsNullOrWhiteSpace(requested_filter)) {
-                string? filterName = this.ResolveFilterName(requested_filter, out string? error2);
+            string requestedFilter = blocks[block].Filter;
+            if (!string.IsNullOrWhiteSpace(requestedFilter)) {
+                string? filterName = this.ResolveFilterName(requestedFilter, out string? error);
                 if (filterName == null) {
-                    return OperationResult.Fail($"Exposure block {block + 1}: {error2}");
+                    return OperationResult.Fail($"Exposure block {block + 1}: {error}");
                 }
 
                 // Blocks without a filter keep null here, which CreateSmartExposure and
                 // DescribePlanItem treat as the current filter.
-                resolved_filters[block] = filterName;
+                resolvedFilters[block] = filterName;
             }
         }
 
         // Every early return below leaves the sequence untouched, because the container is added
         // to it only at the end.
         ISequencerFactory factory = access.Factory;
-        DeepSkyObjectContainer? target_container = factory.GetContainer<DeepSkyObjectContainer>();
-        if (target_container == null) {
+        DeepSkyObjectContainer? targetContainer = factory.GetContainer<DeepSkyObjectContainer>();
+        if (targetContainer == null) {
             return OperationResult.Fail("The sequencer factory provides no Deep Sky Object container.");
         }
 
@@ -161,7 +161,7 @@ public sealed partial class NinaSequenceService {
                 return OperationResult.Fail("The sequencer factory provides no Center instruction.");
             }
 
-            target_container.Add(center);
+            targetContainer.Add(center);
             parts.Add(rotate ? "slew, center and rotate" : "slew and center");
         }
 
@@ -171,7 +171,7 @@ public sealed partial class NinaSequenceService {
                 return OperationResult.Fail("The sequencer factory provides no Run Autofocus instruction.");
             }
 
-            target_container.Add((ISequenceItem)runAutofocus);
+            targetContainer.Add((ISequenceItem)runAutofocus);
             parts.Add("autofocus");
         }
 
@@ -183,7 +183,7 @@ public sealed partial class NinaSequenceService {
 
             // Calibration is set explicitly instead of being left to the factory's default.
             startGuiding.ForceCalibration = false;
-            target_container.Add((ISequenceItem)startGuiding);
+            targetContainer.Add((ISequenceItem)startGuiding);
             parts.Add("start guiding");
         }
 
@@ -191,13 +191,13 @@ public sealed partial class NinaSequenceService {
         // the given order.
         for (int block = 0; block < blocks.Count; block++) {
             ExposurePlanItem item = blocks[block];
-            SmartExposure? smartExposure = NinaSequenceService.CreateSmartExposure(factory, item, resolved_filters[block], request.DitherEvery, out string? error2);
+            SmartExposure? smartExposure = NinaSequenceService.CreateSmartExposure(factory, item, resolvedFilters[block], request.DitherEvery, out string? error);
             if (smartExposure == null) {
-                return OperationResult.Fail($"Exposure block {block + 1}: {error2}");
+                return OperationResult.Fail($"Exposure block {block + 1}: {error}");
             }
 
-            target_container.Add((ISequenceItem)smartExposure);
-            parts.Add(NinaSequenceService.DescribePlanItem(item, resolved_filters[block]));
+            targetContainer.Add((ISequenceItem)smartExposure);
+            parts.Add(NinaSequenceService.DescribePlanItem(item, resolvedFilters[block]));
         }
 
         if (request.MeridianFlip) {
@@ -207,13 +207,13 @@ public sealed partial class NinaSequenceService {
             }
 
             // The trigger belongs to this target's container only.
-            target_container.Add((ISequenceTrigger)meridianFlipTrigger);
+            targetContainer.Add((ISequenceTrigger)meridianFlipTrigger);
             parts.Add("meridian flip trigger");
         }
 
         // This runs after all items are added, so the complete container receives the target data.
-        NinaSequenceService.ApplyTarget(target_container, request);
-        this.sequenceMediator.AddAdvancedTarget(target_container);
+        NinaSequenceService.ApplyTarget(targetContainer, request);
+        this.sequenceMediator.AddAdvancedTarget(targetContainer);
         Logger.Info($"MCP: added target '{request.Name}' built from an exposure plan with {blocks.Count} block(s)");
         string rotationNote = string.Empty;
         if (request.SlewAndCenter && request.RotationDegrees.HasValue && !this.IsRotatorAvailable()) {
@@ -224,7 +224,7 @@ public sealed partial class NinaSequenceService {
         string ditherNote = ((request.DitherEvery <= 0) ? string.Empty : $" Dithering every {request.DitherEvery} frame{((request.DitherEvery == 1) ? string.Empty : "s")}.");
         string raHours = request.RaHours.ToString("0.#####", CultureInfo.InvariantCulture);
         string decDegrees = request.DecDegrees.ToString("0.#####", CultureInfo.InvariantCulture);
-        return NINA.Mcp.Observatory.OperationResult.Ok($"Added target '{request.Name.Trim()}' at the end of the target area (RA {raHours} h, Dec {decDegrees}°): {string.Join(", then ", parts)}.{ditherNote}{rotationNote}" + NinaSequenceService.FormatIssueHint(target_container));
+        return NINA.Mcp.Observatory.OperationResult.Ok($"Added target '{request.Name.Trim()}' at the end of the target area (RA {raHours} h, Dec {decDegrees}°): {string.Join(", then ", parts)}.{ditherNote}{rotationNote}" + NinaSequenceService.FormatIssueHint(targetContainer));
     }
 
     /// <summary>
@@ -263,8 +263,8 @@ public sealed partial class NinaSequenceService {
         }
 
         // Defaults to 1x1. A requested binning of 2 becomes 2x2.
-        short defaultValue = (short)item.Binning.GetValueOrDefault(1);
-        takeExposure.Binning = new BinningMode(defaultValue, defaultValue);
+        short binning = (short)item.Binning.GetValueOrDefault(1);
+        takeExposure.Binning = new BinningMode(binning, binning);
         // Progress is reset so the block starts from zero, whatever the factory's prototype
         // carried.
         loopCondition.CompletedIterations = 0;
@@ -316,9 +316,9 @@ public sealed partial class NinaSequenceService {
                 return true;
             }
 
-            string? unselectedId = this.profileService.ActiveProfile?.RotatorSettings?.Id;
+            string? rotatorId = this.profileService.ActiveProfile?.RotatorSettings?.Id;
             // A selected driver counts even while it is disconnected.
-            return !string.IsNullOrWhiteSpace(unselectedId) && !string.Equals(unselectedId, NoRotatorId, StringComparison.Ordinal);
+            return !string.IsNullOrWhiteSpace(rotatorId) && !string.Equals(rotatorId, NoRotatorId, StringComparison.Ordinal);
         } catch (Exception exception) {
             // A failure here counts as no rotator.
             Logger.Debug("MCP: reading the rotator state failed: " + exception.Message);

@@ -232,11 +232,11 @@ public sealed partial class NinaSequenceService {
         }
 
         // Reported in J2000.
-        Coordinates coordinates2 = ((coordinates.Epoch == Epoch.J2000) ? coordinates : coordinates.Transform(Epoch.J2000));
-        details["raHours"] = NinaSequenceService.Finite(coordinates2.RA);
-        details["decDegrees"] = NinaSequenceService.Finite(coordinates2.Dec);
-        details["ra"] = AstroUtil.HoursToHMS(coordinates2.RA);
-        details["dec"] = AstroUtil.DegreesToDMS(coordinates2.Dec);
+        Coordinates j2000 = ((coordinates.Epoch == Epoch.J2000) ? coordinates : coordinates.Transform(Epoch.J2000));
+        details["raHours"] = NinaSequenceService.Finite(j2000.RA);
+        details["decDegrees"] = NinaSequenceService.Finite(j2000.Dec);
+        details["ra"] = AstroUtil.HoursToHMS(j2000.RA);
+        details["dec"] = AstroUtil.DegreesToDMS(j2000.Dec);
     }
 
     private static void AddSmartExposureDetails(SmartExposure smartExposure, Dictionary<string, object?> details) {
