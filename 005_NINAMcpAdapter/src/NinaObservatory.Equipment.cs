@@ -183,8 +183,8 @@ namespace NINA.Mcp.Adapter {
                     .Concat(info.ReadonlySwitches ?? Enumerable.Empty<ISwitch>())
                     .Where(candidate => {
                         var identity = SwitchIdentity(candidate, info);
-                        return identity != null && string.Equals(identity.Value.Item1, switchTarget.DeviceId, StringComparison.Ordinal)
-                            && identity.Value.Item2 == switchTarget.ChannelId;
+                        return identity != null && string.Equals(identity.Value.DeviceId, switchTarget.DeviceId, StringComparison.Ordinal)
+                            && identity.Value.ChannelId == switchTarget.ChannelId;
                     })
                     .ToList();
                 // Zero matches means the switch is gone, and two or more means the identity is
@@ -228,7 +228,7 @@ namespace NINA.Mcp.Adapter {
                 if (identity != null) {
                     // Write through the device's stable id frame identity, so a pack
                     // connecting between the discovery read and this write cannot shift the channel.
-                    await switchMediator.SetSwitchValueByIdentity(identity.Value.Item1, identity.Value.Item2,
+                    await switchMediator.SetSwitchValueByIdentity(identity.Value.DeviceId, identity.Value.ChannelId,
                         value, CreateProgress(), cancellationToken);
                 } else {
                     // The index fallback is used only when no identity could be formed. The index
@@ -260,7 +260,7 @@ namespace NINA.Mcp.Adapter {
         // The current value of the switch the write resolved to; null if the switch is gone afterwards.
         // With an identity, the switch is matched by identity exactly as the write matches it;
         // without one, by its index and name.
-        double? ReadSwitchValue(ValueTuple<string, short>? identity, int index, string name) {
+        double? ReadSwitchValue((string DeviceId, short ChannelId)? identity, int index, string name) {
             // Reads the switch info again rather than reusing the caller's, so the check reflects
             // the state after the write.
             var info = switchMediator.GetInfo();
@@ -279,12 +279,12 @@ namespace NINA.Mcp.Adapter {
                     })
                     .ToList();
                 // An ambiguous match is treated like a missing one.
-                return matches.Count == 1 ? matches[0].Value : (double?)null;
+                return matches.Count == 1 ? matches[0].Value : null;
             }
             // Without an identity, the index counts only while the same name is still at that
             // index.
             return index >= 0 && index < writable.Count && string.Equals(writable[index].Name, name, StringComparison.Ordinal)
-                ? writable[index].Value : (double?)null;
+                ? writable[index].Value : null;
         }
 
         // The identity a switch is written with: a composite pack's own device id and channel, otherwise the
@@ -295,7 +295,7 @@ namespace NINA.Mcp.Adapter {
             if (candidate is ICompositeSwitchIdentity identity) {
                 return string.IsNullOrEmpty(identity.DeviceId)
                     ? null
-                    : new ValueTuple<string, short>(identity.DeviceId, identity.ChannelId);
+                    : (identity.DeviceId, identity.ChannelId);
             }
             return string.IsNullOrEmpty(info.DeviceId) ? null : (info.DeviceId, candidate.Id);
         }

@@ -223,7 +223,7 @@ public sealed partial class NinaObservatory
         var guider = guiderMediator.GetInfo();
         var rms = guider.RMSError;
         // This is null when the device is not an IGuider.
-        p["state"] = (guiderMediator.GetDevice() as NINA.Equipment.Interfaces.IGuider)?.State;
+        p["state"] = (guiderMediator.GetDevice() as IGuider)?.State;
         p["pixelScaleArcsecPerPixel"] = Number(guider.PixelScale);
         // The RMS and peak keys are left out when there is no RMS data.
         if (rms != null)

@@ -183,10 +183,9 @@ public sealed partial class NinaSequenceService {
     /// save. The file is written to a temporary file first and then moved into place.
     /// </remarks>
     public async Task<OperationResult> SaveSequenceAsync(string name, bool overwrite, CancellationToken cancellationToken) {
-        string? nameError;
         // The name is checked before the lock is taken. The result is the base name without
         // ".json".
-        string? baseName = NinaSequenceService.NormalizeSaveName(name, out nameError);
+        string? baseName = NinaSequenceService.NormalizeSaveName(name, out string? nameError);
         if (baseName == null) {
             return OperationResult.Fail(nameError);
         }
@@ -246,7 +245,7 @@ public sealed partial class NinaSequenceService {
             tempFile = null;
             // This runs only after the file is in place, so a failed save leaves the changed
             // indicator set.
-            NinaSequenceService.RunOnDispatcher(delegate { access.ViewModel.ClearHasChanged(); });
+            NinaSequenceService.RunOnDispatcher(() => access.ViewModel.ClearHasChanged());
             Logger.Info("MCP: saved the advanced sequence to " + file);
             return OperationResult.Ok($"{((exists) ? "Overwrote" : "Saved")} the sequence as '{baseName}' ({file}). Load it later with " + $"load_sequence name='{baseName}'.");
         } catch (OperationCanceledException) {
@@ -323,11 +322,11 @@ public sealed partial class NinaSequenceService {
             throw new InvalidOperationException("The sequencer factory does not provide the root and area containers.");
         }
 
-        ((SequenceContainer)sequenceRootContainer).Name = Loc.Instance["LblAdvancedSequenceTitle"];
-        ((SequenceContainer)sequenceRootContainer).Add((ISequenceItem)startAreaContainer);
-        ((SequenceContainer)targetAreaContainer).Add((ISequenceItem)content);
-        ((SequenceContainer)sequenceRootContainer).Add((ISequenceItem)targetAreaContainer);
-        ((SequenceContainer)sequenceRootContainer).Add((ISequenceItem)endAreaContainer);
+        sequenceRootContainer.Name = Loc.Instance["LblAdvancedSequenceTitle"];
+        sequenceRootContainer.Add(startAreaContainer);
+        targetAreaContainer.Add(content);
+        sequenceRootContainer.Add(targetAreaContainer);
+        sequenceRootContainer.Add(endAreaContainer);
         return sequenceRootContainer;
     }
 
@@ -336,7 +335,7 @@ public sealed partial class NinaSequenceService {
     /// </summary>
     private static int CountTargets(ISequenceRootContainer root) {
         try {
-            return ItemUtility.LookForTargetsDownwards((ISequenceContainer)root)?.Count ?? 0;
+            return ItemUtility.LookForTargetsDownwards(root)?.Count ?? 0;
         } catch (Exception ex) {
             Logger.Debug("MCP: counting targets failed: " + ex.Message);
             return 0;
@@ -355,23 +354,23 @@ public sealed partial class NinaSequenceService {
         string wantedName = request.TemplateName.Trim();
         // The exact name is tried first, then a case-insensitive match. "m31 lrgb" finds "M31
         // LRGB", but an exact spelling wins when both exist.
-        IDeepSkyObjectContainer source = templates.FirstOrDefault((IDeepSkyObjectContainer t) => string.Equals(((ISequenceEntity)t).Name, wantedName, StringComparison.Ordinal)) ?? templates.FirstOrDefault((IDeepSkyObjectContainer t) => string.Equals(((ISequenceEntity)t).Name, wantedName, StringComparison.OrdinalIgnoreCase));
+        IDeepSkyObjectContainer source = templates.FirstOrDefault(t => string.Equals(t.Name, wantedName, StringComparison.Ordinal)) ?? templates.FirstOrDefault(t => string.Equals(t.Name, wantedName, StringComparison.OrdinalIgnoreCase));
         if (source == null) {
             // Each spelling is listed once, even when several templates share it.
-            string available = ((templates.Count == 0) ? "There are no target templates." : ("Available templates: " + string.Join(", ", (from t in templates select "'" + ((ISequenceEntity)t).Name + "'").Distinct()) + "."));
-            return NINA.Mcp.Observatory.OperationResult.Fail("No target template named '" + request.TemplateName + "'. " + available);
+            string available = ((templates.Count == 0) ? "There are no target templates." : ("Available templates: " + string.Join(", ", templates.Select(t => "'" + t.Name + "'").Distinct()) + "."));
+            return OperationResult.Fail("No target template named '" + request.TemplateName + "'. " + available);
         }
 
         // Only the clone is added to the sequence, never the template object itself.
         if (!(((ICloneable)source).Clone() is IDeepSkyObjectContainer deepSkyObjectContainer)) {
-            return NINA.Mcp.Observatory.OperationResult.Fail("The template '" + ((ISequenceEntity)source).Name + "' could not be copied.");
+            return OperationResult.Fail("The template '" + source.Name + "' could not be copied.");
         }
 
-        ((ISequenceContainer)deepSkyObjectContainer).ResetAll();
+        deepSkyObjectContainer.ResetAll();
 
         // The clone still carries the template's exposure data; a new target starts without it.
         if (deepSkyObjectContainer is DeepSkyObjectContainer dsoContainer) {
-            ((ICollection<ExposureInfo>)dsoContainer.ExposureInfoList).Clear();
+            dsoContainer.ExposureInfoList.Clear();
         }
 
         // The request's name, coordinates and position angle override the values the template
@@ -380,12 +379,12 @@ public sealed partial class NinaSequenceService {
         this.sequenceMediator.AddAdvancedTarget(deepSkyObjectContainer);
 
         ((IValidatable)deepSkyObjectContainer).Validate();
-        Logger.Info($"MCP: added target '{request.Name}' from template '{((ISequenceEntity)source).Name}'");
+        Logger.Info($"MCP: added target '{request.Name}' from template '{source.Name}'");
         // Invariant culture prints 5.5 as "5.5", never "5,5". At most five decimals are shown,
         // e.g. 5.123456 becomes "5.12346".
         string raHours = request.RaHours.ToString("0.#####", CultureInfo.InvariantCulture);
         string decDegrees = request.DecDegrees.ToString("0.#####", CultureInfo.InvariantCulture);
-        return NINA.Mcp.Observatory.OperationResult.Ok("Added target '" + request.Name + "' from the template '" + ((ISequenceEntity)source).Name + "' at the end of the target area " +
+        return OperationResult.Ok("Added target '" + request.Name + "' from the template '" + source.Name + "' at the end of the target area " +
             $"(RA {raHours} h, Dec {decDegrees}°). The template's own instructions " +
             "are used; slew/guiding/autofocus/dither options of the request do not apply to templates." +
             NinaSequenceService.FormatIssueHint(deepSkyObjectContainer));
@@ -394,7 +393,7 @@ public sealed partial class NinaSequenceService {
     private static void ApplyTarget(IDeepSkyObjectContainer container, TargetRequest request) {
         // The trimmed name goes to both the container name and the target name.
         string name = request.Name.Trim();
-        ((ISequenceEntity)container).Name = name;
+        container.Name = name;
         container.Target.TargetName = name;
         // Stored as J2000. For example, RA 5.5 h is passed as hours and Dec 41.27 as degrees.
         container.Target.InputCoordinates.Coordinates = new Coordinates(Angle.ByHours(request.RaHours), Angle.ByDegree(request.DecDegrees), Epoch.J2000);
@@ -411,7 +410,7 @@ public sealed partial class NinaSequenceService {
     /// root with exactly three items otherwise falls back to the middle one.
     /// </summary>
     private static ISequenceContainer? FindTargetArea(ISequenceRootContainer root) {
-        ICollection<ISequenceItem> collection = ((ISequenceContainer)root).GetItemsSnapshot();
+        ICollection<ISequenceItem> collection = root.GetItemsSnapshot();
         ISequenceContainer? sequenceContainer = collection.OfType<TargetAreaContainer>().FirstOrDefault();
         if (sequenceContainer != null) {
             return sequenceContainer;
@@ -445,8 +444,7 @@ public sealed partial class NinaSequenceService {
     private static string SerializeForSave(SequencerAccess access, string baseName) {
         // NormalizeSaveName already bounds the name; the title is set from it.
         access.Root.SequenceTitle = baseName;
-        SequenceJsonConverter sequenceJsonConverter = new SequenceJsonConverter(access.Factory);
-        return sequenceJsonConverter.Serialize((ISequenceContainer)access.Root);
+        return new SequenceJsonConverter(access.Factory).Serialize(access.Root);
     }
 
     private string? ResolveSavedSequenceFile(string name, out string? error) {
@@ -466,7 +464,7 @@ public sealed partial class NinaSequenceService {
         }
 
         // No path escapes: rooted paths, "." and ".." segments and invalid characters are refused.
-        if (Path.IsPathRooted(requested) || requested.Split('/').Any((string segment) => segment == ".." || segment == ".") || requested.IndexOfAny(Path.GetInvalidPathChars()) >= 0) {
+        if (Path.IsPathRooted(requested) || requested.Split('/').Any(segment => segment == ".." || segment == ".") || requested.IndexOfAny(Path.GetInvalidPathChars()) >= 0) {
             error = "Invalid sequence name. Use a name from list_saved_sequences.";
             return null;
         }
@@ -484,7 +482,7 @@ public sealed partial class NinaSequenceService {
 
         // Next comes a case-insensitive match among the listed names, e.g. "deep/m31" finds
         // "Deep/M31". Templates are never candidates, because the listing excludes them.
-        SavedSequenceInfo match = this.ListSavedSequences().FirstOrDefault((SavedSequenceInfo info) => string.Equals(info.Name, requested, StringComparison.OrdinalIgnoreCase));
+        SavedSequenceInfo match = this.ListSavedSequences().FirstOrDefault(info => string.Equals(info.Name, requested, StringComparison.OrdinalIgnoreCase));
         if (match != null) {
             // The listed file name is checked against the folder again before it is used.
             string listedFile = Path.GetFullPath(Path.Combine(folder, match.FileName));
@@ -525,7 +523,7 @@ public sealed partial class NinaSequenceService {
             return null;
         }
 
-        if (!trimmed.All((char c) => char.IsLetterOrDigit(c) || c == ' ' || c == '-' || c == '_' || c == '.')) {
+        if (!trimmed.All(c => char.IsLetterOrDigit(c) || c == ' ' || c == '-' || c == '_' || c == '.')) {
             error = "The sequence name may contain only letters, digits, spaces, '-', '_' and '.'.";
             return null;
         }

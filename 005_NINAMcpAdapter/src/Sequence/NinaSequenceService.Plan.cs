@@ -171,7 +171,7 @@ public sealed partial class NinaSequenceService {
                 return OperationResult.Fail("The sequencer factory provides no Run Autofocus instruction.");
             }
 
-            targetContainer.Add((ISequenceItem)runAutofocus);
+            targetContainer.Add(runAutofocus);
             parts.Add("autofocus");
         }
 
@@ -183,7 +183,7 @@ public sealed partial class NinaSequenceService {
 
             // Calibration is set explicitly instead of being left to the factory's default.
             startGuiding.ForceCalibration = false;
-            targetContainer.Add((ISequenceItem)startGuiding);
+            targetContainer.Add(startGuiding);
             parts.Add("start guiding");
         }
 
@@ -196,7 +196,7 @@ public sealed partial class NinaSequenceService {
                 return OperationResult.Fail($"Exposure block {block + 1}: {error}");
             }
 
-            targetContainer.Add((ISequenceItem)smartExposure);
+            targetContainer.Add(smartExposure);
             parts.Add(NinaSequenceService.DescribePlanItem(item, resolvedFilters[block]));
         }
 
@@ -207,7 +207,7 @@ public sealed partial class NinaSequenceService {
             }
 
             // The trigger belongs to this target's container only.
-            targetContainer.Add((ISequenceTrigger)meridianFlipTrigger);
+            targetContainer.Add(meridianFlipTrigger);
             parts.Add("meridian flip trigger");
         }
 
@@ -224,7 +224,7 @@ public sealed partial class NinaSequenceService {
         string ditherNote = ((request.DitherEvery <= 0) ? string.Empty : $" Dithering every {request.DitherEvery} frame{((request.DitherEvery == 1) ? string.Empty : "s")}.");
         string raHours = request.RaHours.ToString("0.#####", CultureInfo.InvariantCulture);
         string decDegrees = request.DecDegrees.ToString("0.#####", CultureInfo.InvariantCulture);
-        return NINA.Mcp.Observatory.OperationResult.Ok($"Added target '{request.Name.Trim()}' at the end of the target area (RA {raHours} h, Dec {decDegrees}°): {string.Join(", then ", parts)}.{ditherNote}{rotationNote}" + NinaSequenceService.FormatIssueHint(targetContainer));
+        return OperationResult.Ok($"Added target '{request.Name.Trim()}' at the end of the target area (RA {raHours} h, Dec {decDegrees}°): {string.Join(", then ", parts)}.{ditherNote}{rotationNote}" + NinaSequenceService.FormatIssueHint(targetContainer));
     }
 
     /// <summary>
@@ -291,13 +291,13 @@ public sealed partial class NinaSequenceService {
         string wanted = requested.Trim();
         // The exact name is tried first, then a case-insensitive match: "ha" finds "Ha". The
         // profile's spelling is returned.
-        FilterInfo filterInfo = list.FirstOrDefault((FilterInfo filter) => string.Equals(filter?.Name, wanted, StringComparison.Ordinal)) ?? list.FirstOrDefault((FilterInfo filter) => string.Equals(filter?.Name, wanted, StringComparison.OrdinalIgnoreCase));
+        FilterInfo filterInfo = list.FirstOrDefault(filter => string.Equals(filter?.Name, wanted, StringComparison.Ordinal)) ?? list.FirstOrDefault(filter => string.Equals(filter?.Name, wanted, StringComparison.OrdinalIgnoreCase));
         // Filters with blank names are never returned and are left out of the list of configured
         // filters.
         if (filterInfo == null || string.IsNullOrWhiteSpace(filterInfo.Name)) {
-            string names = string.Join(", ", from filter in list
-                                             where filter != null && !string.IsNullOrWhiteSpace(filter.Name)
-                                             select "'" + filter.Name + "'");
+            string names = string.Join(", ", list
+                .Where(filter => filter != null && !string.IsNullOrWhiteSpace(filter.Name))
+                .Select(filter => "'" + filter.Name + "'"));
 
             error = $"no filter named '{requested}'. Configured filters: {names}.";
             return null;

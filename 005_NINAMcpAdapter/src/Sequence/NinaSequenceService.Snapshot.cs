@@ -36,7 +36,7 @@ public sealed partial class NinaSequenceService {
             int depth = Math.Clamp(maxDepth, 1, MaxSnapshotDepth);
             SequenceNode root = this.BuildNode(access.Root, string.Empty, depth);
             // Running also covers a start that was requested through the MCP and is still pending.
-            return new SequenceSnapshot(Initialized: true, Running: access.ViewModel.IsRunning || this.IsStartPending(), Name: NinaSequenceService.SafeTitle(access.Root), Nodes: new SequenceNode[1] { root });
+            return new SequenceSnapshot(Initialized: true, Running: access.ViewModel.IsRunning || this.IsStartPending(), Name: NinaSequenceService.SafeTitle(access.Root), Nodes: [root]);
         } catch (Exception ex) {
             Logger.Error("MCP: building the sequence snapshot failed", ex);
             // After a failure the snapshot reports itself as not initialized, even when the
@@ -101,7 +101,7 @@ public sealed partial class NinaSequenceService {
             }
 
             // Most recently modified first; the entry cap applies after the sort.
-            return result.OrderByDescending((SavedSequenceInfo info) => info.LastModified).Take(NinaSequenceService.MaxSavedSequences).ToList();
+            return result.OrderByDescending(info => info.LastModified).Take(NinaSequenceService.MaxSavedSequences).ToList();
         } catch (Exception ex) {
             Logger.Error("MCP: listing saved sequences failed", ex);
             return Array.Empty<SavedSequenceInfo>();
@@ -115,10 +115,10 @@ public sealed partial class NinaSequenceService {
             }
 
             // Distinct() keeps the first spelling per case-insensitive group.
-            return (from t in this.GetTemplates()
-                    select ((ISequenceEntity)t).Name into name
-                    where !string.IsNullOrWhiteSpace(name)
-                    select name).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+            return this.GetTemplates()
+                .Select(t => t.Name)
+                .Where(name => !string.IsNullOrWhiteSpace(name))
+                .Distinct(StringComparer.OrdinalIgnoreCase).ToList();
         } catch (Exception ex) {
             Logger.Error("MCP: listing target templates failed", ex);
             return Array.Empty<string>();
@@ -140,7 +140,7 @@ public sealed partial class NinaSequenceService {
                 // standard placeholder listed first).
                 bool emptyStandardPlaceholder = i == 0
                     && item.GetType() == typeof(DeepSkyObjectContainer)
-                    && ((ISequenceContainer)item).GetItemsSnapshot().Count == 0;
+                    && item.GetItemsSnapshot().Count == 0;
                 if (!emptyStandardPlaceholder) {
                     result.Add(item);
                 }
@@ -261,8 +261,8 @@ public sealed partial class NinaSequenceService {
         details["exposureSeconds"] = NinaSequenceService.Finite(exposure.ExposureTime);
 
         // Negative gain/offset mean "use the camera's current value" — reported as null.
-        details["gain"] = ((exposure.Gain < 0) ? null : ((object)exposure.Gain));
-        details["offset"] = ((exposure.Offset < 0) ? null : ((object)exposure.Offset));
+        details["gain"] = ((exposure.Gain < 0) ? null : exposure.Gain);
+        details["offset"] = ((exposure.Offset < 0) ? null : exposure.Offset);
         details["binning"] = exposure.Binning?.Name;
         details["imageType"] = exposure.ImageType;
         if (exposure is TakeExposure takeExposure) {
@@ -360,7 +360,7 @@ public sealed partial class NinaSequenceService {
     /// <summary>
     /// NaN and ±infinity become null, so numeric details are always finite numbers or null.
     /// </summary>
-    private static object? Finite(double value) => double.IsNaN(value) || double.IsInfinity(value) ? null : (object?)value;
+    private static object? Finite(double value) => double.IsNaN(value) || double.IsInfinity(value) ? null : value;
 
     private static string? SafeTitle(ISequenceRootContainer root) {
         try {

@@ -228,7 +228,7 @@ public sealed partial class NinaSequenceService {
             if (!skipValidation) {
                 // Validation walks the whole tree and can take seconds — off the dispatcher thread, so
                 // the UI stays responsive while it runs.
-                IReadOnlyList<string> issues = await Task.Run(() => NinaSequenceService.CollectValidationIssues((ISequenceContainer)access.Root), cancellationToken).ConfigureAwait(false);
+                IReadOnlyList<string> issues = await Task.Run(() => NinaSequenceService.CollectValidationIssues(access.Root), cancellationToken).ConfigureAwait(false);
                 if (issues.Count > 0) {
                     return OperationResult.Fail(FormatIssues(issues));
                 }
@@ -267,12 +267,10 @@ public sealed partial class NinaSequenceService {
 
         // Both values are set on every path that reaches here, because every other path returns
         // from inside the try.
-        ISequence2VM startedView = startedViewModel!;
-        Task startedTask = runTask!;
 
         // Wait for the run to become active (or its task to end) before claiming success. A stop
         // request aborts the wait and stops the run.
-        return await WaitUntilRunning(startedView, startedTask, stopsAtEntry, cancellationToken).ConfigureAwait(false);
+        return await WaitUntilRunning(startedViewModel!, runTask!, stopsAtEntry, cancellationToken).ConfigureAwait(false);
     }
 
     public OperationResult StopSequence() {
@@ -331,7 +329,7 @@ public sealed partial class NinaSequenceService {
             }
 
             // ResetAll changes the live tree, so it runs on the dispatcher.
-            NinaSequenceService.RunOnDispatcher(() => ((ISequenceContainer)access.Root).ResetAll());
+            NinaSequenceService.RunOnDispatcher(() => (access.Root).ResetAll());
 
             Logger.Info("MCP: advanced sequence progress reset");
             return OperationResult.Ok("The progress of all instructions, conditions and triggers was reset.");
