@@ -33,7 +33,7 @@ public sealed partial class NinaObservatory : IPinsObservatory
                 Constellation = search.Constellation ?? string.Empty,
                 DsoTypes = [.. search.Types],
                 ObjectName = search.Name ?? string.Empty,
-                Limit = string.IsNullOrWhiteSpace(search.Name) ? search.Limit : Math.Max(search.Limit, 200),
+                Limit = string.IsNullOrWhiteSpace(search.Name) ? search.Limit : Math.Max(search.Limit, CatalogRanking.NameSearchFetchLimit),
             };
             parameters.Magnitude.Thru = search.MaxMagnitude;
             // Sizes are requested in arcminutes but the catalog filter takes arcseconds, so 10
