@@ -245,13 +245,13 @@ public sealed partial class NinaSequenceService {
 
             // The start is handed to the dispatcher from a pool thread; its task is published as the
             // pending run and only observed for errors, not awaited here.
-            Task runAtEnd = Task.Run(() => NinaSequenceService.RunOnDispatcher(() => this.sequenceMediator.StartAdvancedSequence(true)));
-            runTask = runAtEnd;
+            Task run = Task.Run(() => NinaSequenceService.RunOnDispatcher(() => this.sequenceMediator.StartAdvancedSequence(true)));
+            runTask = run;
             // The run is published before the lock is released below. Once another operation gets
             // the lock, IsStartPending already refuses edits until the run is seen running or
             // ends.
-            Volatile.Write(ref this.pendingRun, runAtEnd);
-            NinaSequenceService.ObserveRun(runAtEnd);
+            Volatile.Write(ref this.pendingRun, run);
+            NinaSequenceService.ObserveRun(run);
 
             Logger.Info("MCP: advanced sequence start requested");
         } catch (OperationCanceledException) {
